@@ -5,7 +5,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
-using Formula;
 using System.ComponentModel;
 using System.Windows;
 using System.Data.Common;

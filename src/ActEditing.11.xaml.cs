@@ -22,7 +22,7 @@ namespace ActsExpertise
 	/// </summary>
 	public void экмп_2019_сводный(Act act)
         {
-            PenaltyCalculator pc = PenaltyCalculator.GetPenaltyCalculator(act.Year, 
+            IPenaltyCalculator pc = PenaltyCalculator.GetPenaltyCalculator(act.Year, 
                 act.Month);
             Word._Application WordApp = new Word.Application();
             Word._Document WordDoc = null;

@@ -1,5 +1,3 @@
-using BusinessLogic;
-using BusinessLogic.Models;
 using System;
 using System.Windows;
 using System.Windows.Controls;

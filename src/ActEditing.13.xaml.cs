@@ -1,12 +1,8 @@
-using ActsExpertise.Updater.Domain.Utils;
 using System;
 using System.ComponentModel.DataAnnotations;
 using System.Linq;
 using System.Windows;
 using Microsoft.Office.Interop.Word;
-using ActsExpertise.Updater.Query;
-using ActsExpertise.Updater.Domain.Enums;
-using ActsExpertise.Updater.Domain.Entities;
 
 namespace ActsExpertise
 {

@@ -9,7 +9,6 @@ using Word = Microsoft.Office.Interop.Word;
 using System.Reflection;
 using MessageBox = System.Windows.MessageBox;
 using Application = System.Windows.Application;
-using Help = ActsExpertise.HelpClasses.Help;
 
 namespace ActsExpertise
 {

@@ -1,12 +1,9 @@
-using ActsExpertise.DBClasses;
 using Microsoft.Office.Interop.Word;
 using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using ActsExpertise;
-using ActsExpertise.Acts.Expertise.Wpf;
-using ActsExpertise.DBClasses.Repositories;
 
 namespace ActsExpertise
 {

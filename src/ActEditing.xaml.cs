@@ -1,5 +1,4 @@
 using DbFramework;
-using ExceLibrary;
 using System;
 using System.Linq;
 using System.Windows;
@@ -9,7 +8,6 @@ using System.Windows.Input;
 using System.Data.Common;
 using System.Data.SqlClient;
 using Dapper;
-using UniVrManMedActProj;
 
 namespace ActsExpertise
 {

@@ -121,6 +121,8 @@ namespace ActsExpertise
                                     act.Expertises.ElementAt(i).Event.DocNumber = READAP[1].ToString();
                                     act.Expertises.ElementAt(i).Event.PolicyNumber = READAP[0].ToString();
                                 }
+                                READAP.Close();
+                                i++;
                             }
                             continue;
                         }

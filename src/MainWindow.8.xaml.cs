@@ -4,8 +4,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Data.Common;
 using DbFramework;
-using DbFramework.Attributes;
-using DbFramework.MicrosoftAccess;
 using System.Runtime.Serialization.Json;
 using Microsoft.Win32;
 using System.IO;

@@ -169,9 +169,9 @@ namespace ActsExpertise
                             FbCommand cmdNext = (FbCommand)fbWorker.CreateCommand();
                             FbCommand нextfbWorkerCommand = (FbCommand)fbWorkerNext.CreateCommand();
                             FbTransaction tran = (FbTransaction)fbWorker.Connection.BeginTransaction();
-                            FbConnection connect = fbWorker.Connection;
+                            FbConnection connect = (FbConnection)fbWorker.Connection;
                             FbTransaction tranNext = (FbTransaction)fbWorkerNext.Connection.BeginTransaction();
-                            FbConnection connectNext = fbWorkerNext.Connection;
+                            FbConnection connectNext = (FbConnection)fbWorkerNext.Connection;
                             // get_info_schet returns the act's total sum and case count for the
                             // medical organisation and period.
                             fbCommand = new FbCommand("get_info_schet", connect, tran);
@@ -256,7 +256,7 @@ namespace ActsExpertise
                                 tran = (FbTransaction)fbWorker.Connection.BeginTransaction();
                                 tran.Commit();
 
-                                connect = fbWorker.Connection;
+                                connect = (FbConnection)fbWorker.Connection;
                                 fbCommand = new FbCommand("get_info_sluch", connect, tran);
                                 fbCommand.CommandType = CommandType.StoredProcedure;
 
@@ -276,7 +276,7 @@ namespace ActsExpertise
                                     tranNext = (FbTransaction)fbWorkerNext.Connection.BeginTransaction();
                                     tranNext.Commit();
 
-                                    connectNext = fbWorkerNext.Connection;
+                                    connectNext = (FbConnection)fbWorkerNext.Connection;
                                     нextfbWorkerCommand = new FbCommand("get_info_sluch", connectNext, tranNext);
                                     нextfbWorkerCommand.CommandType = CommandType.StoredProcedure;
 
