@@ -22,7 +22,7 @@ namespace ActsExpertise
             Word._Application application;
 
             //Инициализируем интерфейс Word приложения
-            application = (Word.Application)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("000209FF-0000-0000-C000-000000000046")));
+            application = new Word.Application();
             // Missing.Value makes a COM optional argument take Word's default. falseObj is passed
             // as SaveChanges when closing, so the document is discarded without a prompt.
             Object missing = System.Reflection.Missing.Value;
