@@ -488,6 +488,83 @@ namespace ActsExpertise
 
 
 
+        /// <summary>
+        /// Writes the second file of the sanctions export: the acts the exported sanctions belong
+        /// to, for the same period and company, with their case counts and sums.
+        /// </summary>
+        private void CreateActXml()
+        {
+            var company = Convert.ToInt32(App.Current.config["company"]);
+            string filename = "Act_" + cmbYear.Text + "_" + Convert.ToString(comboBox3.SelectedIndex + 1) + "-" + cmbYearEnd.Text + "-" + Convert.ToString(MonthEnd.SelectedIndex + 1) + "__" + Convert.ToString(company) + ".xml";
+            int YearEnd = Convert.ToInt32(cmbYearEnd.Text);
+            int MonthEnd1 = MonthEnd.SelectedIndex + 1;
+            string day = Convert.ToString(Utils.getLastDayOfMonth(YearEnd, MonthEnd1));
+            DateTime periode_begin = Convert.ToDateTime("01" + "-" + (comboBox3.SelectedIndex + 1) + "-" + cmbYear.Text);
+            DateTime periode_end = Convert.ToDateTime(day + "-" + MonthEnd1 + "-" + YearEnd);
+            // The same sanctions as in the first file (all years from 2019 to the end year).
+            string where = @"from Acts a inner join sank s on a.id=s.id_akt
+                            where ((a.actreportsdate>=@p0 and a.actreportsdate<=@p1 and s.S_TIP in (2,3)) or (s.DATE_REPORT>=@p0 and s.DATE_REPORT<=@p1 and s.S_TIP=1))
+                            and s.id_akt<>-1 and s.smo=@p2 and YEAR(s.DATE_REPORT)>=2019 and YEAR(s.DATE_REPORT)<=@p3";
+
+            using (DbWorker sankk = new DbWorker(sank.Current))
+            using (var writer = new XmlTextWriter(Directory.GetCurrentDirectory() + "\\Выгрузка\\" + filename, Encoding.GetEncoding(1251)))
+            {
+                writer.Formatting = Formatting.Indented;
+                writer.Indentation = 1;
+                writer.IndentChar = '\t';
+                writer.WriteStartDocument();
+                writer.WriteStartElement("ZL_LIST");
+
+                writer.WriteStartElement("ZGLV");
+                writer.WriteElementString("VERSION", "1");
+                writer.WriteElementString("DATA", DateTime.Now.ToString("dd MMMM yyyy | HH:mm:ss"));
+                writer.WriteElementString("FILENAME", filename);
+                writer.WriteEndElement();
+
+                DbCommand fcount = sankk.CreateCommand();
+                SetCommandText(fcount, "select count(distinct a.id) " + where, periode_begin, periode_end, company, periode_end.Year);
+                int count = Convert.ToInt32(fcount.ExecuteScalar());
+                ProgressBar1.Maximum = count;
+                DbCommand fselect = sankk.CreateCommand();
+                fselect.CommandTimeout = 120;
+                SetCommandText(fselect, @"select a.id,a.actnumber,a.datestarts,a.month,a.year,a.actreportsdate,a.medorgcode,a.exptypeid,a.mtypeid,a.expertid,a.reasonid,
+                                        count(s.s_code),sum(s.s_sum),sum(s.s_penalty) " + where + @"
+                                        group by a.id,a.actnumber,a.datestarts,a.month,a.year,a.actreportsdate,a.medorgcode,a.exptypeid,a.mtypeid,a.expertid,a.reasonid",
+                                        periode_begin, periode_end, company, periode_end.Year);
+                Label1.Content = filename;
+                using (DbDataReader dr = fselect.ExecuteReader())
+                {
+                    while (dr.Read())
+                    {
+                        this.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Background,
+                        new System.Windows.Threading.DispatcherOperationCallback(delegate
+                        {
+                            ProgressBar1.Value++;
+                            Label1.Content = "Файл 2 из 2 ...  Выполнено " + Convert.ToString(Math.Round(((ProgressBar1.Value / count) * 100))) + "%";
+                            return null;
+                        }), null);
+                        writer.WriteStartElement("ACT");
+                        writer.WriteElementString("ID_AKT", Convert.ToString(dr[0]));
+                        writer.WriteElementString("NUM_AKT", Convert.ToString(dr[1]));
+                        writer.WriteElementString("DATE_STARTS", Convert.ToString(dr[2]));
+                        writer.WriteElementString("MONTH", Convert.ToString(dr[3]));
+                        writer.WriteElementString("YEAR", Convert.ToString(dr[4]));
+                        writer.WriteElementString("ACT_REPORTS_DATE", Convert.ToString(dr[5]));
+                        writer.WriteElementString("MCOD", Convert.ToString(dr[6]));
+                        writer.WriteElementString("SMO", Convert.ToString(company));
+                        writer.WriteElementString("EXP_TYPE", Convert.ToString(dr[7]));
+                        writer.WriteElementString("USL_OK", Convert.ToString(dr[8]));
+                        writer.WriteElementString("EXPERT", Convert.ToString(dr[9]));
+                        writer.WriteElementString("REASON", Convert.ToString(dr[10]));
+                        writer.WriteElementString("CASES", Convert.ToString(dr[11]));
+                        writer.WriteElementString("S_SUM", Convert.ToString(dr[12]));
+                        writer.WriteElementString("S_PENALTY", Convert.ToString(dr[13]));
+                        writer.WriteEndElement();
+                    }
+                }
+            }
+        }
+
         private void Button_Click_5(object sender, RoutedEventArgs e)
         {
             ProgressBar1.Value = 50;

@@ -356,9 +356,9 @@ namespace ActsExpertise
             {
                 ((DateView)DataContext).Month = comboBox3.SelectedIndex + 1;
                 ((DateView)DataContext).Year = Convert.ToInt32(cmbYear.Text);
-                // The new connection string is written to the config so it is used on the next
-                // start as well.
-                App.Current.config["polconstr"] = PolDb.Current.ConnectionString;
+                // The new connection string is written to the config under the year chosen in
+                // cmbYear, the key the readers use.
+                App.Current.config["polconstr" + cmbYear.Text] = PolDb.Current.ConnectionString;
                 App.Current.config.Save();
                 
             }
@@ -371,8 +371,8 @@ namespace ActsExpertise
             {
                 ((DateView)DataContext).Month = comboBox3.SelectedIndex + 1;
                 ((DateView)DataContext).Year = Convert.ToInt32(cmbYear.Text);
-                // Saved under stacconstr so the inpatient connection persists across restarts.
-                App.Current.config["stacconstr"] = StacDb.Current.ConnectionString;
+                // Saved under stacconstr plus the chosen year, as the readers expect.
+                App.Current.config["stacconstr" + cmbYear.Text] = StacDb.Current.ConnectionString;
                 App.Current.config.Save();              
             }
         }
@@ -530,7 +530,7 @@ namespace ActsExpertise
                                 DocNumber = exp.Attribute("DocNumber").Value,
                                 StartDate = Convert.ToDateTime(exp.Attribute("StartDate").Value),
                                 RepStartDate = Convert.ToDateTime(exp.Attribute("RepStartDate").Value),
-                                Diag = exp.Attribute("Diag").Value
+                                Diag = exp.Attribute("CodeOsnDiag").Value
                             }
                         };
 

@@ -249,6 +249,7 @@ namespace ActsExpertise
             {
                 (DataContext as DateView).Month = this.comboBox3.SelectedIndex + 1;
                 (DataContext as DateView).Year = Convert.ToInt32(this.cmbYear.Text);
+                sank.Current.ConnectionString = ActsDb.Current.ConnectionString;
                 // The same pattern applies here, with the value saved under "actsconstr".
                 App.Current.config["actsconstr"] = ActsDb.Current.ConnectionString;
                 App.Current.config.Save();

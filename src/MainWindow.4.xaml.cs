@@ -25,7 +25,7 @@ namespace ActsExpertise
                 ObjWorkSheet = (Excel.Worksheet)ObjWorkBook.Sheets[1];
                 try
                 {
-                using (DbFramework.DbWorker worker = new DbFramework.DbWorker(program.Current))
+                using (DbFramework.DbWorker worker = new DbFramework.DbWorker(sank.Current))
                 {
                     
                     var worker2 = worker.CreateCommand();

@@ -26,7 +26,7 @@ namespace ActsExpertise
     
         
        
-        void Uved_Astra(int s_tip,int s_ist)
+        void Uved_Bradaza(int s_tip,int s_ist)
         {
             // Period bounds come from the selected month. date_e is the last day of the month and
             // is the report date passed to the procedure.

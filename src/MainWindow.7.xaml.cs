@@ -23,7 +23,7 @@ namespace ActsExpertise
         /// S_TIP=1 and a report date in the month and year chosen in DateView. If there are none,
         /// it only shows a message.
         /// </summary>
-        private void Uved_Astra()
+        private void Uved_Bradaza()
         {
             int month = ((DateView)DataContext).Month;
             int year = ((DateView)DataContext).Year;
