@@ -34,8 +34,8 @@ namespace ActsExpertise
             using (DbWorker worker = new DbWorker(ActsDb.Current))
             {
                 // Source code stored in FromTFOMS: 0 is other or no choice, 1 is ТФОМС, and 2 or 3
-                // is СМО. The radio buttons share a group and "Другое" starts checked, so at most
-                // one branch usually applies.
+                // is СМО. The radio buttons share a group and start from the stored FromTFOMS, so at
+                // most one branch usually applies.
                 int rtfoms = 0;
                 if (tf.IsChecked == true)
                 {

@@ -1050,7 +1050,7 @@ namespace ActsExpertise
 
                                 stac.CommandText = "get_info_sluch";
                                 stac.CommandType = System.Data.CommandType.StoredProcedure;
-                                stac.Parameters.Add("@idcase", FbDbType.Date).Value = rdr.GetInt32(0);
+                                stac.Parameters.Add("@idcase", FbDbType.BigInt).Value = rdr.GetInt32(0);
                                 stac.Parameters.Add("@dr", FbDbType.Date).Direction = System.Data.ParameterDirection.Output;
                                 try
                                 {
@@ -1091,7 +1091,7 @@ namespace ActsExpertise
                                 FbCommand dsp = (FbCommand)dd.CreateCommand();
                                 dsp.CommandText = "get_info_sluch";
                                 dsp.CommandType = System.Data.CommandType.StoredProcedure;
-                                dsp.Parameters.Add("@idcase", FbDbType.Date).Value = rdr.GetInt32(0);
+                                dsp.Parameters.Add("@idcase", FbDbType.BigInt).Value = rdr.GetInt32(0);
                                 dsp.Parameters.Add("@dr", FbDbType.Date).Direction = System.Data.ParameterDirection.Output;
                                 try
                                 {
@@ -1120,7 +1120,7 @@ namespace ActsExpertise
                                 FbCommand pol = (FbCommand)pdb.CreateCommand();
                                 pol.CommandText = "get_info_sluch";
                                 pol.CommandType = System.Data.CommandType.StoredProcedure;
-                                pol.Parameters.Add("@idcase", FbDbType.Date).Value = rdr.GetInt32(0);
+                                pol.Parameters.Add("@idcase", FbDbType.BigInt).Value = rdr.GetInt32(0);
                                 pol.Parameters.Add("@dr", FbDbType.Date).Direction = System.Data.ParameterDirection.Output;
                                 try
                                 {

@@ -119,8 +119,8 @@ namespace ActsExpertise
                     cells[row, 9] = item.reason.ToString();
                     cells[row, 10] = item.ExpFullName.ToString();
                     cells[row, 11] = item.ExpSpecName.ToString();
-                    cells[row, 12] = item.S_SUM.ToString();
-                    cells[row, 13] = item.SUMV.ToString();
+                    cells[row, 12] = item.SUMV.ToString();
+                    cells[row, 13] = item.S_SUM.ToString();
                 }
                 row++;
             }
