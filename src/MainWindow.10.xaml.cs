@@ -74,7 +74,7 @@ namespace ActsExpertise
 
                         
                         {
-                            using (SqlConnection sqlConnection = new SqlConnection("Data Source=192.168.12.200\\SQLEXPRESS,46719;Initial Catalog=FinMon_;User ID=<user>;Password=<password>;Connect Timeout=5;"))
+                            using (SqlConnection sqlConnection = new SqlConnection(App.Current.config["finmonconstr"]))
                             {
                                 sqlConnection.Open();
                                 SqlCommand sqlCommand = new SqlCommand("", sqlConnection);
