@@ -51,6 +51,7 @@ namespace ActsExpertise
             ActsDb.Current.TestConnection();
             UpdateDb("dbupdate.xml");
 			FastUpdate("FastUpdate.xml");
+            UpdateExperts("EKMPFull.xls");
 
             // Only the first character of the separator is compared, and the check runs after both
             // updates have already been applied.

@@ -137,7 +137,10 @@ namespace ActsExpertise
                     {
                         case 0:
                         case 1:
-                            мээ_сводный(item);
+                            if (item.Expertises.ElementAt(0).Sanction.Kod != 0)
+                                мээ_страхового_случая(item, exp);
+                            else
+                                мээ_сводный(item);
                             break;
                         case 3:
                         case 4:
@@ -177,8 +180,8 @@ namespace ActsExpertise
         #region Создание актов
 
         /// <summary>
-        /// Unlike ActToWord, this builds the act through мэк_сводныйEx, and only for types 6 and 7.
-        /// Other types do nothing.
+        /// Unlike ActToWord, this builds the act in Excel, and only for types 6 and 7: through
+        /// мэк_сводныйEx230 from 2017-05-16, through мэк_сводныйEx before. Other types do nothing.
         /// </summary>
         private void button3_Click(object sender, RoutedEventArgs e)
         {
@@ -191,10 +194,11 @@ namespace ActsExpertise
                 switch (item.ExpTypeId)
                 {
                     case 6:
-                        мэк_сводныйEx(item);
-                        break;
                     case 7:
-                        мэк_сводныйEx(item);
+                        if (item.DateStarts >= Convert.ToDateTime("2017-05-16"))
+                            мэк_сводныйEx230(item);
+                        else
+                            мэк_сводныйEx(item);
                         break;
                 }
             }

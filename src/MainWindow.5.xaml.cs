@@ -251,48 +251,48 @@ namespace ActsExpertise
                             }
                             reader1.Close();
                             mtSank[j] = misSankCount1;
+                            int zz = 0;
+                            // Maps the care type to the template table that lists its cases.
+                            // Word's Tables collection is 1-based, so the template must
+                            // contain at least seven tables in this order.
+                            switch (mtId[j])
+                            {
+                                case 1:
+                                    zz = 1;
+                                    break;
+                                case 11:
+                                    zz = 1;
+                                    break;
+                                case 12:
+                                    zz = 1;
+                                    break;
+                                case 3:
+                                    zz = 5;
+                                    break;
+                                case 4:
+                                    zz = 6;
+                                    break;
+                                case 22:
+                                    zz = 3;
+                                    break;
+                                case 23:
+                                    zz = 4;
+                                    break;
+                                case 24:
+                                    zz = 2;
+                                    break;
+                                case 30: zz = 7; break;
+                                case 300: zz = 7; break;
+                                case 301: zz = 7; break;
+                                case 302: zz = 7; break;
+                                case 303: zz = 7; break;
+                                case 304: zz = 7; break;
+                                case 307: zz = 7; break;
+                            }
                             // The table is only filled when the type has at least one sanctioned
                             // case, so tables for types without cases keep their template content.
                             if (misSankCount1 > 0)
                             {
-                                int zz = 0;
-                                // Maps the care type to the template table that lists its cases.
-                                // Word's Tables collection is 1-based, so the template must
-                                // contain at least seven tables in this order.
-                                switch (mtId[j])
-                                {
-                                    case 1:
-                                        zz = 1;
-                                        break;
-                                    case 11:
-                                        zz = 1;
-                                        break;
-                                    case 12:
-                                        zz = 1;
-                                        break;
-                                    case 3:
-                                        zz = 5;
-                                        break;
-                                    case 4:
-                                        zz = 6;
-                                        break;
-                                    case 22:
-                                        zz = 3;
-                                        break;
-                                    case 23:
-                                        zz = 4;
-                                        break;
-                                    case 24:
-                                        zz = 2;
-                                        break;
-                                    case 30: zz = 7; break;
-                                    case 300: zz = 7; break;
-                                    case 301: zz = 7; break;
-                                    case 302: zz = 7; break;
-                                    case 303: zz = 7; break;
-                                    case 304: zz = 7; break;
-                                    case 307: zz = 7; break;
-                                }
                                 Excel.Table finalTable = wordBook.Tables[zz];
 
                                 int[] patCase = new int[misSankCount1];
@@ -535,6 +535,17 @@ namespace ActsExpertise
                             // allowSank always takes the billed case count of the first care type
                             // read, whichever type is being processed.
                             allowSank = mtCases[0];
+                            // Each type's billed and sanctioned figures are added to its group, the table that zz names.
+                            switch (zz)
+                            {
+                                case 1: sum1 += mtSum[j]; sankCount1 += mtSank[j]; sankSum1 += mtSankSum[j]; break;
+                                case 2: count2 += mtCases[j]; sum2 += mtSum[j]; sankCount2 += mtSank[j]; sankSum2 += mtSankSum[j]; break;
+                                case 3: count3 += mtCases[j]; sum3 += mtSum[j]; sankCount3 += mtSank[j]; sankSum3 += mtSankSum[j]; break;
+                                case 4: count4 += mtCases[j]; sum4 += mtSum[j]; sankCount4 += mtSank[j]; sankSum4 += mtSankSum[j]; break;
+                                case 5: count5 += mtCases[j]; sum5 += mtSum[j]; sankCount5 += mtSank[j]; sankSum5 += mtSankSum[j]; break;
+                                case 6: count6 += mtCases[j]; sum6 += mtSum[j]; sankCount6 += mtSank[j]; sankSum6 += mtSankSum[j]; break;
+                                case 7: count7 += mtCases[j]; sum7 += mtSum[j]; sankCount7 += mtSank[j]; sankSum7 += mtSankSum[j]; break;
+                            }
                         }
                     }
 
