@@ -566,16 +566,17 @@ namespace ActsExpertise
                                 else
                             {
                                 // Types 6 and 7 and IdReport -1 write the act and cases a second
-                                // time, because they were already updated above. nPresentRep has
-                                // no WHERE clause, so every row gets the first case's data. An act
-                                // with no cases throws here.
+                                // time, because they were already updated above. The act's
+                                // nPresentRep row (ID = the first case's ForeignId) gets the first
+                                // case's data. An act with no cases throws here.
                                 sqlquery = DbFramework.SqlGenerator.GetUpdateSql(dbAct.Schema.TableBindings[typeof(Act)]);
                                 dbAct.Connection.Execute(sqlquery, currentAct);
                                 sqlquery = DbFramework.SqlGenerator.GetUpdateSql(dbAct.Schema.TableBindings[typeof(Expertise)]);
                                 dbAct.Connection.Execute(sqlquery, currentAct.Expertises);
 
                                 DbCommand comnPrsr = dbw.CreateCommand();
-                                comnPrsr.CommandText = @"update nPresentRep set  SNpolis=@SNpolis,NumHistory=@NumHistory,Sdate=@Sdate,Edate=@Edate,Diag=@Diag";
+                                comnPrsr.CommandText = @"update nPresentRep set  SNpolis=@SNpolis,NumHistory=@NumHistory,Sdate=@Sdate,Edate=@Edate,Diag=@Diag where ID=@id";
+                                AddParameter(comnPrsr, "@id", currentAct.Expertises.ElementAt(0).ForeignId);
                                 AddParameter(comnPrsr, "@SNpolis", currentAct.Expertises.ElementAt(0).Event.PolicyNumber);
                                 AddParameter(comnPrsr, "@NumHistory", currentAct.Expertises.ElementAt(0).Event.DocNumber);
                                 AddParameter(comnPrsr, "@Sdate", currentAct.Expertises.ElementAt(0).Event.StartDate);

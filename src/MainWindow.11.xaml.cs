@@ -1,6 +1,7 @@
 using System;
 using System.Data;
 using System.Data.Common;
+using System.Data.SqlClient;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -29,7 +30,6 @@ namespace ActsExpertise
         void Button_Click_4(object sender, RoutedEventArgs e)
         {
             int count = 0;
-            string newcode = "";
             using (DbWorker dbact = new DbWorker(sank.Current))
             {
             DbCommand cactupd = dbact.CreateCommand();
@@ -73,6 +73,7 @@ namespace ActsExpertise
 
             for (int i = 0; i < count; i++)
             {
+                string newcode = "";
                 ConfigFile conf = new ConfigFile();
                 conf.Open("config.xml");
                 // Connection strings are kept per year in config.xml under "polconstr" or
@@ -169,23 +170,45 @@ namespace ActsExpertise
 
                         try
                         {
-                            FbDataReader f = cact.ExecuteReader();
-                            while (f.Read())
+                            // Ambulance cases (type 4) are looked up in the ambulance database, as
+                            // ActEditing does for MTypeId 4.
+                            if (a2[i] == 4)
                             {
-                                // If the procedure returns several rows, only the last row's
-                                // diagnosis is kept.
-                                newcode = Convert.ToString(f[5]);
+                                SqlCommand camb = (SqlCommand)amb.CreateCommand();
+                                camb.CommandText = "get_info_sluch";
+                                camb.CommandType = CommandType.StoredProcedure;
+                                camb.Parameters.Add("@idcase", SqlDbType.Int).Value = a1[i];
+                                camb.Parameters.Add("@sumv", SqlDbType.Money).Direction = ParameterDirection.Output;
+                                camb.Parameters.Add("@polis", SqlDbType.VarChar, 30).Direction = ParameterDirection.Output;
+                                camb.Parameters.Add("@nHistory", SqlDbType.Int).Direction = ParameterDirection.Output;
+                                camb.Parameters.Add("@date_1", SqlDbType.DateTime).Direction = ParameterDirection.Output;
+                                camb.Parameters.Add("@date_2", SqlDbType.DateTime).Direction = ParameterDirection.Output;
+                                camb.Parameters.Add("@ds", SqlDbType.VarChar, 30).Direction = ParameterDirection.Output;
+                                camb.Parameters.Add("@usl_ok", SqlDbType.VarChar, 50).Direction = ParameterDirection.Output;
+                                camb.Parameters.Add("@dr", SqlDbType.DateTime).Direction = ParameterDirection.Output;
+                                camb.ExecuteNonQuery();
+                                newcode = Convert.ToString(camb.Parameters["@ds"].Value);
                             }
-                            f.Close();
-                            cact.Transaction.Commit();
+                            else
+                            {
+                                FbDataReader f = cact.ExecuteReader();
+                                while (f.Read())
+                                {
+                                    // If the procedure returns several rows, only the last row's
+                                    // diagnosis is kept.
+                                    newcode = Convert.ToString(f[5]);
+                                }
+                                f.Close();
+                                cact.Transaction.Commit();
+                            }
                         }
                         catch (Exception ex)
                         {
-                            // A failed lookup is only reported. The update below still runs with
-                            // whatever newcode currently holds, because newcode is declared
-                            // outside the loop.
+                            // A failed lookup is only reported, and the record is skipped below.
                             MessageBox.Show(ex.Message);
                         }
+                        if (newcode == "")
+                            continue;
                         // "CodeOsnDiag is null" keeps this from overwriting a code that is already
                         // set, so running the button again only touches records that are still
                         // empty.
@@ -456,8 +479,7 @@ namespace ActsExpertise
                             str = Convert.ToString(dr[8]);
                             // Apostrophes in the comment are replaced with spaces.
                             writer.WriteElementString("S_COM", str.Replace('\'', ' '));
-                            // ID_AKT is always written as "1", whatever value dr[9] holds.
-                            writer.WriteElementString("ID_AKT", "1");
+                            writer.WriteElementString("ID_AKT", Convert.ToString(dr[9]));
                             writer.WriteElementString("S_PENALTY", Convert.ToString(dr[10]));
                             writer.WriteElementString("S_IST", Convert.ToString(dr[11]));
                             writer.WriteElementString("MCOD", Convert.ToString(dr[12]));

@@ -34,6 +34,9 @@ namespace ActsExpertise
                                 // SelectedItems while it is being enumerated.
                                 foreach (var act in dataGrid2.SelectedItems.Cast<Act>().ToList())
                                 {
+                                    // The events are loaded first: the ambulance branch below
+                                    // reads each case's Event.Id.
+                                    Act.LoadEvents(new[] { act });
                                     // Each act row is deleted before its sanctions are handled.
                                     // There is no shared transaction, so if a later step throws,
                                     // acts already processed stay deleted and the catch below only

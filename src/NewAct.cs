@@ -787,6 +787,8 @@ namespace ActsExpertise
                 {
                     Month = undo.Month,
                     Year = undo.Year,
+                    MonthEnd = undo.MonthEnd,
+                    YearEnd = undo.YearEnd,
                     MedOrg = undo.MedOrg,
                     ExpTypeId = undo.ExpTypeId < 2 ? 2 : 5,
                     MTypeId = undo.MTypeId,
@@ -804,7 +806,7 @@ namespace ActsExpertise
                     item.SanctionId = 1;
                 }
 
-                PolDb.Current.LoadEvents(new Act[] { nact });
+                Act.LoadEvents(new Act[] { nact });
 
 
 

@@ -91,6 +91,22 @@ namespace ActsExpertise
             Mark("ID_AKT=NULL", "ID_AKT=0", Act.Expertises.Except(chosen).Select(ex => ex.ForeignId));
             Act.Expertises = chosen;
             Act.ActReportsDate = Act.DateStarts;
+            foreach (Expertise ex in chosen)
+            {
+                ex.OsnDiag = "";
+                ex.DopDiag = " ";
+                ex.Doctor = "";
+            }
+            // As NewAct's zero act: a MEK act of the fund gets the next MEKnumbers value, which Save registers.
+            if (Act.ExpTypeId == 6 && Act.OwnerId == 45)
+            {
+                using (var dbw = new DbWorker(sank.Current))
+                {
+                    DbCommand cmd = dbw.CreateCommand();
+                    cmd.CommandText = "select top 1 mekNumber from MEKnumbers order by mekNumber desc";
+                    Act.ActNumber = (Convert.ToInt32(cmd.ExecuteScalar()) + 1).ToString();
+                }
+            }
             DialogResult = true;
         }
     }

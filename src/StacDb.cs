@@ -44,6 +44,7 @@ namespace ActsExpertise
                 StacDb.Current.ConnectionString = config["stacconstr" + act.Year.ToString()];
 
                 // Worker bound to the database of the act's start year.
+                fbWorker.Connection.Dispose();
                 fbWorker = new DbWorker(this);
 
                 PolDb.Current.ConnectionString = config["polconstr" + act.YearEnd.ToString()];
@@ -51,6 +52,7 @@ namespace ActsExpertise
 
                 // Worker bound to the database of the act's end year; when both years match, both
                 // workers point at the same database.
+                fbWorkerNext.Connection.Dispose();
                 fbWorkerNext = new DbWorker(this);
 
                 int is_pd = 0;
