@@ -460,6 +460,7 @@ namespace ActsExpertise
                 t1 = worddoc.Tables[2];
                 // ElementAt walks the collection by position. That matches the foreach order above
                 // only as long as the collection enumerates in a stable order.
+                var row = 0; // comment rows written so far
                 for (var i = 1; i <= act.Expertises.Count; i++)
                 {
                     Expertise item = act.Expertises.ElementAt(i - 1);
@@ -467,13 +468,13 @@ namespace ActsExpertise
                     if (item.ViolationComment != null)
                     {
                         // The template's second table already holds one row, so rows are added
-                        // only from the second case onward.
-                        if (i > 1)
+                        // only from the second comment onward.
+                        if (++row > 1)
                         {
                             t1.Rows.Add(); //Add new row
                         }
-                        t1.Cell(i, 1).Range.Text = "п." + i + ".";
-                        t1.Cell(i, 2).Range.Text = item.ViolationComment;
+                        t1.Cell(row, 1).Range.Text = "п." + i + ".";
+                        t1.Cell(row, 2).Range.Text = item.ViolationComment;
                     }
                 }
             }

@@ -1202,7 +1202,8 @@ namespace ActsExpertise
                 // first comment.
                 wordCell = oDoc_сводный.Tables[2];
 
-
+                // Comments go to the table's rows in order; row_сводный counts the rows written.
+                int row_сводный = 0;
                 for (int i = 1; i <= act.Expertises.Count; i++)
                 {
                     // ElementAt walks the same sequence as the foreach above. The "п.N" labels
@@ -1214,15 +1215,15 @@ namespace ActsExpertise
                     if (z_сводный.ViolationComment != null)
                     {
                         // The first row comes from the template, so a row is added only from the
-                        // second case on.
-                        if (i > 1)
+                        // second comment on.
+                        if (++row_сводный > 1)
                         {
                             wordCell.Rows.Add(ref missingObj_сводный);
                         }
                         // The label repeats the case number from table 1, e.g. the third case is
                         // labelled "п.3.".
-                        wordCell.Cell(i, 1).Range.Text = @"п." + i.ToString() + ".";
-                        wordCell.Cell(i, 2).Range.Text = z_сводный.ViolationComment;
+                        wordCell.Cell(row_сводный, 1).Range.Text = @"п." + i.ToString() + ".";
+                        wordCell.Cell(row_сводный, 2).Range.Text = z_сводный.ViolationComment;
                     }
                 }
 

@@ -105,6 +105,8 @@ namespace ActsExpertise
                     decimal[] mtSum = new decimal[mtCount];
                     int[] mtSank = new int[mtCount];
                     decimal[] mtSankSum = new decimal[mtCount];
+                    // Case rows already written to each template table, indexed by zz.
+                    int[] tableRows = new int[8];
                     cmd.CommandText = string.Format(@"select * from MTypes " + sq + "");
                     DbDataReader reader1 = cmd.ExecuteReader();
                     int i = 0;
@@ -294,6 +296,11 @@ namespace ActsExpertise
                             if (misSankCount1 > 0)
                             {
                                 Excel.Table finalTable = wordBook.Tables[zz];
+                                // A table shared with an earlier type gets a new row and numbers on below its rows.
+                                int r0 = tableRows[zz];
+                                if (r0 > 0)
+                                    finalTable.Rows.Add(ref missing);
+                                tableRows[zz] += misSankCount1;
 
                                 int[] patCase = new int[misSankCount1];
                                 int[] patSank = new int[misSankCount1];
@@ -395,10 +402,10 @@ namespace ActsExpertise
                                 }
 
 
-                                // Data rows start at row 3, so the first two rows of each table
-                                // are left as they are. A row is added after every case except the
-                                // last. A table that starts with one empty data row therefore ends
-                                // with exactly misSankCount1 data rows.
+                                // Data rows start at row 3, below any rows an earlier type wrote,
+                                // so the first two rows of each table are left as they are. A row
+                                // is added after every case except the last. A table that starts
+                                // with one empty data row therefore ends with one data row per case.
                                 for (int i1 = 0; i1 < misSankCount1; i1++)
                                 {
 
@@ -426,19 +433,19 @@ namespace ActsExpertise
                                         caseDateF = Convert.ToDateTime(cmd1_e.Parameters["@date_2"].Value);
                                         var dS = Convert.ToString(cmd1_e.Parameters["@ds"].Value);
                                         var uslok = Convert.ToString(cmd1_e.Parameters["@usl_ok"].Value);
-                                        // Entries are numbered from 1 with a trailing dot, for
-                                        // example "1.", "2.".
-                                        finalTable.Cell(i1 + 3, 1).Range.Text = (i1 + 1).ToString() + ".";
-                                        finalTable.Cell(i1 + 3, 2).Range.Text = polis;
-                                        finalTable.Cell(i1 + 3, 3).Range.Text = fam;
-                                        finalTable.Cell(i1 + 3, 4).Range.Text = caseDateS.ToString("dd.MM.yyyy");
-                                        finalTable.Cell(i1 + 3, 5).Range.Text = caseDateF.ToString("dd.MM.yyyy");
+                                        // Entries are numbered on through the table with a
+                                        // trailing dot, for example "1.", "2.".
+                                        finalTable.Cell(r0 + i1 + 3, 1).Range.Text = (r0 + i1 + 1).ToString() + ".";
+                                        finalTable.Cell(r0 + i1 + 3, 2).Range.Text = polis;
+                                        finalTable.Cell(r0 + i1 + 3, 3).Range.Text = fam;
+                                        finalTable.Cell(r0 + i1 + 3, 4).Range.Text = caseDateS.ToString("dd.MM.yyyy");
+                                        finalTable.Cell(r0 + i1 + 3, 5).Range.Text = caseDateF.ToString("dd.MM.yyyy");
                                         // The "0,0.00" format groups thousands and keeps at least
                                         // two integer digits. For example, 1234.5 becomes
                                         // "1,234.50" and 5 becomes "05.00", with separators taken
                                         // from the current culture.
-                                        finalTable.Cell(i1 + 3, 6).Range.Text = sumS.ToString("0,0.00");
-                                        finalTable.Cell(i1 + 3, 7).Range.Text = patSankName[i1];
+                                        finalTable.Cell(r0 + i1 + 3, 6).Range.Text = sumS.ToString("0,0.00");
+                                        finalTable.Cell(r0 + i1 + 3, 7).Range.Text = patSankName[i1];
                                         if (i1 != misSankCount1 - 1)
                                             finalTable.Rows.Add(ref missing);
                                         // The sanctioned sum for the type is built from the
@@ -511,13 +518,13 @@ namespace ActsExpertise
                                             // and added to the sum.
                                             MessageBox.Show(exc.Message);
                                         }
-                                        finalTable.Cell(i1 + 3, 1).Range.Text = (i1 + 1).ToString() + ".";
-                                        finalTable.Cell(i1 + 3, 2).Range.Text = polis;
-                                        finalTable.Cell(i1 + 3, 3).Range.Text = fam;
-                                        finalTable.Cell(i1 + 3, 4).Range.Text = caseDateS.ToString("dd.MM.yyyy");
-                                        finalTable.Cell(i1 + 3, 5).Range.Text = caseDateF.ToString("dd.MM.yyyy");
-                                        finalTable.Cell(i1 + 3, 6).Range.Text = sumS.ToString("0,0.00");
-                                        finalTable.Cell(i1 + 3, 7).Range.Text = patSankName[i1];
+                                        finalTable.Cell(r0 + i1 + 3, 1).Range.Text = (r0 + i1 + 1).ToString() + ".";
+                                        finalTable.Cell(r0 + i1 + 3, 2).Range.Text = polis;
+                                        finalTable.Cell(r0 + i1 + 3, 3).Range.Text = fam;
+                                        finalTable.Cell(r0 + i1 + 3, 4).Range.Text = caseDateS.ToString("dd.MM.yyyy");
+                                        finalTable.Cell(r0 + i1 + 3, 5).Range.Text = caseDateF.ToString("dd.MM.yyyy");
+                                        finalTable.Cell(r0 + i1 + 3, 6).Range.Text = sumS.ToString("0,0.00");
+                                        finalTable.Cell(r0 + i1 + 3, 7).Range.Text = patSankName[i1];
                                         if (i1 != misSankCount1 - 1)
                                             finalTable.Rows.Add(ref missing);
                                         mtSankSum[j] += sumS;
