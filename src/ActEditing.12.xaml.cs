@@ -30,7 +30,8 @@ namespace ActsExpertise
             try
             {
                 // Each sN variable holds one piece of at most 255 characters, because Word's Find
-                // replacement text cannot be longer than that. Pieces that are not used stay as an
+                // replacement text cannot be longer than that; only the last piece of each text may
+                // be longer, and it is then written in steps. Pieces that are not used stay as an
                 // empty string, so their placeholders are erased instead of being left visible in
                 // the document.
                 string s1 = "";
@@ -316,13 +317,13 @@ namespace ActsExpertise
                 s.Range.Find.Execute(FindText: "[24]", ReplaceWith: s20);
                 s.Range.Find.Execute(FindText: "[31]", ReplaceWith: s21);
                 s.Range.Find.Execute(FindText: "[32]", ReplaceWith: s22);
-                s.Range.Find.Execute(FindText: "[33]", ReplaceWith: s23);
+                s.Range.Find.Execute(FindText: "[33]", ReplaceWith: WriteAllButLastPiece(s, "[33]", s23));
                 s.Range.Find.Execute(FindText: "[14]", ReplaceWith: s24);
                 s.Range.Find.Execute(FindText: "[25]", ReplaceWith: s25);
                 s.Range.Find.Execute(FindText: "[26]", ReplaceWith: s26);
                 s.Range.Find.Execute(FindText: "[28]", ReplaceWith: s27);
                 s.Range.Find.Execute(FindText: "[29]", ReplaceWith: s28);
-                s.Range.Find.Execute(FindText: "[30]", ReplaceWith: s29);
+                s.Range.Find.Execute(FindText: "[30]", ReplaceWith: WriteAllButLastPiece(s, "[30]", s29));
                 // The pieces of the conclusion, s1 to s8, go into "[15]", "[18]" to "[22]", "[44]"
                 // and "[45]", in that order.
                 s.Range.Find.Execute(FindText: "[15]", ReplaceWith: s1);
@@ -332,12 +333,12 @@ namespace ActsExpertise
                 s.Range.Find.Execute(FindText: "[21]", ReplaceWith: s5);
                 s.Range.Find.Execute(FindText: "[22]", ReplaceWith: s6);
                 s.Range.Find.Execute(FindText: "[44]", ReplaceWith: s7);
-                s.Range.Find.Execute(FindText: "[45]", ReplaceWith: s8);
+                s.Range.Find.Execute(FindText: "[45]", ReplaceWith: WriteAllButLastPiece(s, "[45]", s8));
                 // "[46]" repeats the expert's name without the specialty that "[2]" carries.
                 s.Range.Find.Execute(FindText: "[46]", ReplaceWith: act.Expert.FullName);
                 s.Range.Find.Execute(FindText: "[16]", ReplaceWith: act.ExpTypeString + ", " + act.Reason.Text + " ");
                 s.Range.Find.Execute(FindText: "[47]", ReplaceWith: s17);
-                s.Range.Find.Execute(FindText: "[48]", ReplaceWith: s18);
+                s.Range.Find.Execute(FindText: "[48]", ReplaceWith: WriteAllButLastPiece(s, "[48]", s18));
                 s.Range.Find.Execute(FindText: "[17]", ReplaceWith: act.OwnerName);
                 s.Range.Find.Execute(FindText: "[27]", ReplaceWith: act.Director.FullName);
                 s.Range.Find.Execute(FindText: "[34]", ReplaceWith: "с " + act.DateStartExp.ToString("«dd» MMMM yyyyг.") + " по " + act.DateEndExp.ToString("«dd» MMMM yyyyг."));
@@ -350,7 +351,7 @@ namespace ActsExpertise
                 s.Range.Find.Execute(FindText: "[40]", ReplaceWith: s13);
                 s.Range.Find.Execute(FindText: "[41]", ReplaceWith: s14);
                 s.Range.Find.Execute(FindText: "[42]", ReplaceWith: s15);
-                s.Range.Find.Execute(FindText: "[43]", ReplaceWith: s16);
+                s.Range.Find.Execute(FindText: "[43]", ReplaceWith: WriteAllButLastPiece(s, "[43]", s16));
 
             } catch (Exception e)
             {
@@ -369,6 +370,21 @@ namespace ActsExpertise
             // Word is shown only after every replacement has succeeded. From then on the user owns
             // the document and the application, and nothing here closes or saves them.
             Word.Visible = true;
+        }
+
+        /// <summary>
+        /// Word's Find takes at most 255 characters of replacement text. A longer text is written
+        /// in front of the placeholder tag piece by piece, the tag staying behind each piece, and
+        /// the last piece, which fits, is returned for the caller's own replacement of the tag.
+        /// </summary>
+        private static string WriteAllButLastPiece(Microsoft.Office.Interop.Word.Section s, string tag, string text)
+        {
+            while (text.Length > 255)
+            {
+                s.Range.Find.Execute(FindText: tag, ReplaceWith: text.Substring(0, 255 - tag.Length) + tag);
+                text = text.Substring(255 - tag.Length);
+            }
+            return text;
         }
     }
 }
