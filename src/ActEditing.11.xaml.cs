@@ -425,7 +425,7 @@ namespace ActsExpertise
                     find = section.Range.Find;
                     find.Execute("[45]", Type.Missing, Type.Missing,
                         Type.Missing, Type.Missing, Type.Missing, Type.Missing,
-                        Type.Missing, Type.Missing, concl2, Type.Missing,
+                        Type.Missing, Type.Missing, WriteAllButLastPiece(section, "[45]", concl2), Type.Missing,
                         Type.Missing, Type.Missing, Type.Missing, Type.Missing);
 
                     find = section.Range.Find;
@@ -473,7 +473,7 @@ namespace ActsExpertise
                     find = section.Range.Find;
                     find.Execute("[45]", Type.Missing, Type.Missing,
                         Type.Missing, Type.Missing, Type.Missing, Type.Missing,
-                        Type.Missing, Type.Missing, concl2, Type.Missing,
+                        Type.Missing, Type.Missing, WriteAllButLastPiece(section, "[45]", concl2), Type.Missing,
                         Type.Missing, Type.Missing, Type.Missing, Type.Missing);
 
                     find = section.Range.Find;
@@ -503,7 +503,7 @@ namespace ActsExpertise
                     find = section.Range.Find;
                     find.Execute("[48]", Type.Missing, Type.Missing,
                         Type.Missing, Type.Missing, Type.Missing, Type.Missing,
-                        Type.Missing, Type.Missing, conclusion10, Type.Missing,
+                        Type.Missing, Type.Missing, WriteAllButLastPiece(section, "[48]", conclusion10), Type.Missing,
                         Type.Missing, Type.Missing, Type.Missing, Type.Missing);
 
                     find = section.Range.Find;
@@ -574,7 +574,7 @@ namespace ActsExpertise
                     find = section.Range.Find;
                     find.Execute("[43]", Type.Missing, Type.Missing,
                         Type.Missing, Type.Missing, Type.Missing, Type.Missing,
-                        Type.Missing, Type.Missing, rec8, Type.Missing,
+                        Type.Missing, Type.Missing, WriteAllButLastPiece(section, "[43]", rec8), Type.Missing,
                         Type.Missing, Type.Missing, Type.Missing, Type.Missing);
 
                     find = section.Range.Find;
@@ -622,7 +622,7 @@ namespace ActsExpertise
                     find = section.Range.Find;
                     find.Execute("[43]", Type.Missing, Type.Missing,
                         Type.Missing, Type.Missing, Type.Missing, Type.Missing,
-                        Type.Missing, Type.Missing, rec8, Type.Missing,
+                        Type.Missing, Type.Missing, WriteAllButLastPiece(section, "[43]", rec8), Type.Missing,
                         Type.Missing, Type.Missing, Type.Missing, Type.Missing);
 
                     find = section.Range.Find;
