@@ -42,7 +42,14 @@ namespace ActsExpertise
             // Saves before the import and again after it, so the spreadsheet values written into
             // the act and expertise are stored too.
             Save(i,a.ParamGroup);
-            LoadEKMP(a,exp);
+            try
+            {
+                LoadEKMP(a,exp);
+            }
+            catch
+            {
+                return;
+            }
             int i1 = 1;
             Save(i1,a.ParamGroup);
             this.DialogResult = true;
@@ -67,12 +74,12 @@ namespace ActsExpertise
             {
                 //загрузка заключения эксперта из файла ЭКМП
                 Excel.Application xlsApp = new Excel.Application();
-                // Only the first worksheet is read, and all values come from fixed cells in column
-                // C.
-                Excel.Workbook tb = xlsApp.Workbooks.Open(dlg.FileName, 0, false, 5, "", "", false, Excel.XlPlatform.xlWindows, "", true, false, 0, true, false, false);
-                Excel.Worksheet list = (Excel.Worksheet)tb.Sheets[1];
                 try
                 {
+                    // Only the first worksheet is read, and all values come from fixed cells in
+                    // column C.
+                    Excel.Workbook tb = xlsApp.Workbooks.Open(dlg.FileName, 0, false, 5, "", "", false, Excel.XlPlatform.xlWindows, "", true, false, 0, true, false, false);
+                    Excel.Worksheet list = (Excel.Worksheet)tb.Sheets[1];
                     using (var wrk = new DbFramework.DbWorker(sank.Current))
                     {
                         var cmd = wrk.CreateCommand();
@@ -122,10 +129,11 @@ namespace ActsExpertise
                         // Fields are filled by cell position: C3 is the act number, C4 the start
                         // date, C13 DopDoc, C19 the act conclusion, C20 the recommendation, C17
                         // the main diagnosis and C18 the additional diagnosis.
+                        // A non-date cell throws here and jumps to the catch before any field
+                        // is changed.
+                        DateTime dateStarts = System.Convert.ToDateTime(StartDate.Text);
                         act.ActNumber = System.Convert.ToString(nAct.Text);
-                        // A non-date cell throws here and jumps to the catch. The act number set
-                        // above is then kept, and the remaining fields stay as they were.
-                        act.DateStarts = System.Convert.ToDateTime(StartDate.Text);
+                        act.DateStarts = dateStarts;
                         act.DopDoc = System.Convert.ToString(Owner.Text);
                         act.Conclusion = System.Convert.ToString(DopDiag.Text);
                         act.Recommendation = System.Convert.ToString(Conclusion.Text);
@@ -139,10 +147,11 @@ namespace ActsExpertise
                 }
                 catch
                 {
-                    // Any failure closes Excel and only shows a message. The caller still saves
-                    // and closes the window.
+                    // Any failure closes Excel, shows a message and passes the error to the
+                    // caller, which then neither saves nor closes the window.
                     xlsApp.Quit();
                     MessageBox.Show("Загрузка прервана");
+                    throw;
                 }
             }
         }
