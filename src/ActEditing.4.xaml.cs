@@ -57,7 +57,7 @@ namespace ActsExpertise
                 string oldz = "";
                 string nacz = "";
                 string oldnacz = "";
-                if (exp.OsnDiag != null)
+                if (exp != null && exp.OsnDiag != null)
                 {
                     // The main diagnosis is cut at 253 rather than 255 because placeholder [34]
                     // puts ", " (2 characters) in front of it, giving 253 + 2 = 255. Anything past
@@ -73,7 +73,7 @@ namespace ActsExpertise
                     }
                 } 
 
-                if (exp.DopDiag != null)
+                if (exp != null && exp.DopDiag != null)
                 {
                     // The additional diagnosis has no prefix, so it is cut at the full 255. The
                     // overflow goes into [36].
@@ -582,7 +582,7 @@ namespace ActsExpertise
 
                     Microsoft.Office.Interop.Word.Find findObject12 = doc.Sections[1].Range.Find;
                     object findText35 = "[35]";
-                    object replaceWith35 = oldz;
+                    object replaceWith35 = WriteAllButLastPiece(doc.Sections[1], "[35]", oldz);
                     findObject12.Execute(ref findText35, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref replaceWith35, ref missing, ref missing, ref missing, ref missing, ref missing);
 
 
@@ -627,7 +627,7 @@ namespace ActsExpertise
 
                     Microsoft.Office.Interop.Word.Find findObject19 = doc.Sections[1].Range.Find;
                     object findText36 = "[36]";
-                    object replaceWith36 = oldnacz;
+                    object replaceWith36 = WriteAllButLastPiece(doc.Sections[1], "[36]", oldnacz);
                     findObject19.Execute(ref findText36, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref replaceWith36, ref missing, ref missing, ref missing, ref missing, ref missing);
                 }
 
@@ -639,7 +639,7 @@ namespace ActsExpertise
 
                 Microsoft.Office.Interop.Word.Find findObject21 = doc.Sections[1].Range.Find;
                 object findText37 = "[37]";
-                object replaceWith37 = moldgron;
+                object replaceWith37 = WriteAllButLastPiece(doc.Sections[1], "[37]", moldgron);
                 findObject21.Execute(ref findText37, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref replaceWith37, ref missing, ref missing, ref missing, ref missing, ref missing);
 
 
@@ -809,13 +809,13 @@ namespace ActsExpertise
 
                 Microsoft.Office.Interop.Word.Find findObject49 = doc.Sections[1].Range.Find;
                 object findText53 = "[53]";
-                object replaceWith53 = conclusion24;
+                object replaceWith53 = WriteAllButLastPiece(doc.Sections[1], "[53]", conclusion24);
                 findObject49.Execute(ref findText53, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref replaceWith53, ref missing, ref missing, ref missing, ref missing, ref missing);
 
 
                 Microsoft.Office.Interop.Word.Find findObject50 = doc.Sections[1].Range.Find;
                 object findText31 = "[31]";
-                object replaceWith31 = exp.Doctor;
+                object replaceWith31 = exp != null ? exp.Doctor : "";
                 findObject50.Execute(ref findText31, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref replaceWith31, ref missing, ref missing, ref missing, ref missing, ref missing);
 
 
