@@ -501,7 +501,7 @@ namespace ActsExpertise
                 // ExpTypeId 0 is written as "плановая"; every other value is written as "целевая".
                 sec.Range.Find.Execute(FindText: "[2]", ReplaceWith: (act.ExpTypeId == 0) ? "плановая" : "целевая");
                 sec.Range.Find.Execute(FindText: "[3]", ReplaceWith: conc28);
-                sec.Range.Find.Execute(FindText: "[4]", ReplaceWith: conc29);
+                sec.Range.Find.Execute(FindText: "[4]", ReplaceWith: WriteAllButLastPiece(sec, "[4]", conc29));
                 sec.Range.Find.Execute(FindText: "[5]", ReplaceWith: act.Expert.FullName);
                 sec.Range.Find.Execute(FindText: "[6]", ReplaceWith: act.OwnerName);
                 sec.Range.Find.Execute(FindText: "[7]", ReplaceWith: act.MedOrg.Name);
@@ -543,8 +543,8 @@ namespace ActsExpertise
                                                 DbCommand cmd1 = worker2.CreateCommand();
                                                 // Sex and birth date come from the outpatient
                                                 // database, keyed by exp.ForeignId. The stored sex
-                                                // value 1 is written as "М" and anything else as
-                                                // "Ж".
+                                                // value 1 is written as "М", "?" as "?" and anything
+                                                // else as "Ж".
                                                 cmd1.CommandText = "SELECT coalesce(p.IsMale,'?'),coalesce(p.birthDate,'?') " +
                                         "FROM cases c   " +
                                         "inner JOIN PersonalData p on p.Id = c.PatientId " +
@@ -559,7 +559,11 @@ namespace ActsExpertise
                                                 if (table.Read())
                                                 {
                                                     kv = "";
-                                                    if (Convert.ToInt32(table[0]) == 1)
+                                                    if (Convert.ToString(table[0]) == "?")
+                                                    {
+                                                        kv = "?";
+                                                    }
+                                                    else if (Convert.ToInt32(table[0]) == 1)
                                                     {
                                                         kv = "М";
                                                     }
@@ -568,7 +572,7 @@ namespace ActsExpertise
                                                         kv = "Ж";
                                                     }
                                                     sec.Range.Find.Execute(FindText: "[14]", ReplaceWith: kv);
-                                                    sec.Range.Find.Execute(FindText: "[15]", ReplaceWith: Convert.ToDateTime(table[1]).ToString("«dd» MMMM yyyyг."));
+                                                    sec.Range.Find.Execute(FindText: "[15]", ReplaceWith: Convert.ToString(table[1]) == "?" ? "?" : Convert.ToDateTime(table[1]).ToString("«dd» MMMM yyyyг."));
                                                 }
                                                 else
                                                 {
@@ -584,8 +588,8 @@ namespace ActsExpertise
                                             case 24:
                                                 DbCommand cmd2 = worker1.CreateCommand();
                                                 // For inpatient care types the patient row is looked
-                                                // up by illness id. The sex column is read with
-                                                // GetInt32, so it must hold an integer.
+                                                // up by illness id. Unless it is "?", the sex column
+                                                // is read with GetInt32, so it must hold an integer.
                                                 cmd2.CommandText = "SELECT coalesce(s.pol,'?'),coalesce(s.dr,'?') " +
                                         "from stacion s where s.id_ill=@id ";
                                                 DbParameter idParam2 = cmd2.CreateParameter();
@@ -596,7 +600,11 @@ namespace ActsExpertise
                                                 if (table2.Read())
                                                 {
                                                     kv = "";
-                                                    if (table2.GetInt32(0) == 1)
+                                                    if (Convert.ToString(table2[0]) == "?")
+                                                    {
+                                                        kv = "?";
+                                                    }
+                                                    else if (table2.GetInt32(0) == 1)
                                                     {
                                                         kv = "М";
                                                     }
@@ -605,7 +613,7 @@ namespace ActsExpertise
                                                         kv = "Ж";
                                                     }
                                                     sec.Range.Find.Execute(FindText: "[14]", ReplaceWith: kv);
-                                                    sec.Range.Find.Execute(FindText: "[15]", ReplaceWith: Convert.ToDateTime(table2[1]).ToString("«dd» MMMM yyyyг."));
+                                                    sec.Range.Find.Execute(FindText: "[15]", ReplaceWith: Convert.ToString(table2[1]) == "?" ? "?" : Convert.ToDateTime(table2[1]).ToString("«dd» MMMM yyyyг."));
                                                 }
                                                 else
                                                 {
@@ -629,7 +637,7 @@ namespace ActsExpertise
                                                 if (table3.Read())
                                                 {
                                                     sec.Range.Find.Execute(FindText: "[14]", ReplaceWith: Convert.ToString(table3[0]));
-                                                    sec.Range.Find.Execute(FindText: "[15]", ReplaceWith: Convert.ToDateTime(table3[1]).ToString("«dd» MMMM yyyyг."));
+                                                    sec.Range.Find.Execute(FindText: "[15]", ReplaceWith: Convert.ToString(table3[1]) == "?" ? "?" : Convert.ToDateTime(table3[1]).ToString("«dd» MMMM yyyyг."));
                                                 }
                                                 break;
                                             case 30:
@@ -673,7 +681,7 @@ namespace ActsExpertise
                 // block, so a failing lookup above skips them.
                 sec.Range.Find.Execute(FindText: "[16]", ReplaceWith: exp.Event.Diag);
                 sec.Range.Find.Execute(FindText: "[17]", ReplaceWith: conctp40);
-                sec.Range.Find.Execute(FindText: "[18]", ReplaceWith: conctpr);
+                sec.Range.Find.Execute(FindText: "[18]", ReplaceWith: WriteAllButLastPiece(sec, "[18]", conctpr));
                 sec.Range.Find.Execute(FindText: "[19]", ReplaceWith: string.Format("с {0} по {1}", exp.Event.StartDate.ToString("«dd» MMMM yyyyг."), exp.Event.EndDate.ToString("«dd» MMMM yyyyг.")));
                 sec.Range.Find.Execute(FindText: "[20]", ReplaceWith: exp.Event.fp_tp);
                 // Adding 1 counts both the first and last day of the period. For example, 1 to 10
@@ -736,7 +744,7 @@ namespace ActsExpertise
                 sec.Range.Find.Execute(FindText: "[50]", ReplaceWith: conc21);
                 sec.Range.Find.Execute(FindText: "[51]", ReplaceWith: conc22);
                 sec.Range.Find.Execute(FindText: "[52]", ReplaceWith: conc23);
-                sec.Range.Find.Execute(FindText: "[53]", ReplaceWith: conc24);
+                sec.Range.Find.Execute(FindText: "[53]", ReplaceWith: WriteAllButLastPiece(sec, "[53]", conc24));
                 #endregion
             }
             catch (Exception ex)
