@@ -89,8 +89,8 @@ namespace ActsExpertise
                 if (act.PurposeExp != null)
                 {
                     // The purpose text is split the same way, with the first 255 characters going
-                    // to [17] and the rest to [37]. Any remainder longer than 255 is passed on
-                    // uncut.
+                    // to [17] and the rest to [37]. Any remainder longer than 255 is written in
+                    // steps.
                     if (act.PurposeExp.Length > 255)
                     {
                         stacom1 = act.PurposeExp.Substring(0, 255);
@@ -746,7 +746,7 @@ namespace ActsExpertise
                     // ", " is added only when the text is longer than one character. This keeps an
                     // empty main diagnosis from leaving a lone comma after [11].
                     object para34 = "[34]"; page.Range.Find.Execute(ref para34, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, exp_diag1.Length > 1 ? ", " + exp_diag1 : exp_diag1, ref missing, ref missing, ref missing, ref missing, ref missing);
-                    object para35 = "[35]"; page.Range.Find.Execute(ref para35, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, exp_diag2, ref missing, ref missing, ref missing, ref missing, ref missing);
+                    object para35 = "[35]"; page.Range.Find.Execute(ref para35, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, WriteAllButLastPiece(page, "[35]", exp_diag2), ref missing, ref missing, ref missing, ref missing, ref missing);
                     // Both event dates are written in the same «dd» month year format as the other
                     // dates.
                     object para12 = "[12]"; page.Range.Find.Execute(ref para12, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, "с " + exp.Event.StartDate.ToString("«dd» MMMM yyyyг.") + " по " + exp.Event.EndDate.ToString("«dd» MMMM yyyyг."), ref missing, ref missing, ref missing, ref missing, ref missing);
@@ -760,13 +760,13 @@ namespace ActsExpertise
                     // and at least two whole digits.
                     object para16 = "[16]"; page.Range.Find.Execute(ref para16, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, (calc.CalculatePenalty(act) * (decimal)exp.fine / (decimal)100).ToString("00.00"), ref missing, ref missing, ref missing, ref missing, ref missing);
                     object para21 = "[21]"; page.Range.Find.Execute(ref para21, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, diag_DIG1, ref missing, ref missing, ref missing, ref missing, ref missing);
-                    object para36 = "[36]"; page.Range.Find.Execute(ref para36, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, diag_DIG2, ref missing, ref missing, ref missing, ref missing, ref missing);
+                    object para36 = "[36]"; page.Range.Find.Execute(ref para36, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, WriteAllButLastPiece(page, "[36]", diag_DIG2), ref missing, ref missing, ref missing, ref missing, ref missing);
                 }
 
                 // The first part of the purpose text goes to [17], and the remainder, if any, goes
                 // to [37].
                 object para17 = "[17]"; page.Range.Find.Execute(ref para17, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, stacom1, ref missing, ref missing, ref missing, ref missing, ref missing);
-                object para37 = "[37]"; page.Range.Find.Execute(ref para37, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, stacom2, ref missing, ref missing, ref missing, ref missing, ref missing);
+                object para37 = "[37]"; page.Range.Find.Execute(ref para37, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, WriteAllButLastPiece(page, "[37]", stacom2), ref missing, ref missing, ref missing, ref missing, ref missing);
                 object para18 = "[18]"; page.Range.Find.Execute(ref para18, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, act.DateStartExp.ToString("«dd» MMMM yyyyг."), ref missing, ref missing, ref missing, ref missing, ref missing);
                 object para19 = "[19]"; page.Range.Find.Execute(ref para19, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, act.DateEndExp.ToString("«dd» MMMM yyyyг."), ref missing, ref missing, ref missing, ref missing, ref missing);
                 object para20 = "[20]"; page.Range.Find.Execute(ref para20, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, act.MedDoc.MedDocName, ref missing, ref missing, ref missing, ref missing, ref missing);
@@ -797,7 +797,7 @@ namespace ActsExpertise
                 object para50 = "[50]"; page.Range.Find.Execute(ref para50, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, stacom60, ref missing, ref missing, ref missing, ref missing, ref missing);
                 object para51 = "[51]"; page.Range.Find.Execute(ref para51, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, stacom61, ref missing, ref missing, ref missing, ref missing, ref missing);
                 object para52 = "[52]"; page.Range.Find.Execute(ref para52, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, stacom62, ref missing, ref missing, ref missing, ref missing, ref missing);
-                object para53 = "[53]"; page.Range.Find.Execute(ref para53, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, stacom63, ref missing, ref missing, ref missing, ref missing, ref missing);
+                object para53 = "[53]"; page.Range.Find.Execute(ref para53, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, WriteAllButLastPiece(page, "[53]", stacom63), ref missing, ref missing, ref missing, ref missing, ref missing);
                 // [31], [32] and [33] fill the signature names. The expert's name appears both
                 // here and in [3].
                 object para31 = "[31]"; page.Range.Find.Execute(ref para31, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, exp.Doctor, ref missing, ref missing, ref missing, ref missing, ref missing);
