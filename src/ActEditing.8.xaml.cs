@@ -83,8 +83,8 @@ namespace ActsExpertise
                 string text24 = "";
                 
                 // Purpose text is split once at 255 characters, for the same ReplaceWith limit.
-                // The first part goes to [16] and the rest to [30], with no further limit on
-                // purposeTwo. A null purpose blanks both slots.
+                // The first part goes to [16] and the rest to [30]; a purposeTwo longer than 255
+                // is written in steps. A null purpose blanks both slots.
                 string purposeOne = "";
                 string purposeTwo = "";
                 if (act.PurposeExp != null)
@@ -106,7 +106,8 @@ namespace ActsExpertise
                 // each branch takes the remainder. For example, a length of 600 gives text1 =
                 // 0..254, text2 = 255..509 and text3 = 510..599 (90 characters). A conclusion
                 // longer than 5865 (23 × 255) puts everything after index 5865 into text24,
-                // whatever its length. A null conclusion leaves all 24 pieces empty.
+                // which is written in steps when longer than 255. A null conclusion leaves all 24
+                // pieces empty.
                 if (act.Conclusion != null)
                 {
                     if (act.Conclusion.Length > 5865)
@@ -575,7 +576,7 @@ namespace ActsExpertise
                 // Slot [30] holds the second part of the purpose text, although its number lies
                 // outside the [16] to [20] run.
                 oEndOfDoc = "[30]";
-                find.Execute(ref oEndOfDoc, ReplaceWith: purposeTwo);
+                find.Execute(ref oEndOfDoc, ReplaceWith: WriteAllButLastPiece(section, "[30]", purposeTwo));
 
                 find = section.Range.Find;
                 oEndOfDoc = "[17]";
@@ -694,7 +695,7 @@ namespace ActsExpertise
 
                 find = section.Range.Find;
                 oEndOfDoc = "[54]";
-                find.Execute(ref oEndOfDoc, ReplaceWith: text24);
+                find.Execute(ref oEndOfDoc, ReplaceWith: WriteAllButLastPiece(section, "[54]", text24));
 
                 // The case table is assumed to be the first table in the document.
                 Word.Table table = oDoc.Tables[1];
