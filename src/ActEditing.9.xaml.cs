@@ -656,7 +656,7 @@ ref wrap, ref missing, ref Val_7_repl, ref missing, ref missing, ref missing, re
                 Val_7_repl = missing;
                 matchWholeWord = missing;
                 matchCase = missing;
-                replaceWith = diag5;
+                replaceWith = WriteAllButLastPiece(worddocSelection, "[33]", diag5);
                 findText = missing;
                 find_25.Execute(ref Val_7_find, ref matchCase, ref matchWholeWord, ref matchWildCards, ref matchSoundsLike, ref matchAllWordForms, ref forward,
 ref wrap, ref missing, ref replaceWith, ref missing, ref missing, ref missing, ref missing, ref missing);
@@ -745,7 +745,7 @@ ref wrap, ref missing, ref Val_7_repl, ref missing, ref missing, ref missing, re
                 Val_7_repl = missing;
                 matchWholeWord = missing;
                 matchCase = missing;
-                replaceWith = point3_6exp;
+                replaceWith = WriteAllButLastPiece(worddocSelection, "[30]", point3_6exp);
                 findText = missing;
                 find_31.Execute(ref Val_7_find, ref matchCase, ref matchWholeWord, ref matchWildCards, ref matchSoundsLike, ref matchAllWordForms, ref forward,
 ref wrap, ref missing, ref replaceWith, ref missing, ref missing, ref missing, ref missing, ref missing);
@@ -863,7 +863,7 @@ ref wrap, ref missing, ref Val_7_repl, ref missing, ref missing, ref missing, re
                 Val_7_repl = missing;
                 matchWholeWord = missing;
                 matchCase = missing;
-                replaceWith = concl8;
+                replaceWith = WriteAllButLastPiece(worddocSelection, "[45]", concl8);
                 findText = missing;
                 find_39.Execute(ref Val_7_find, ref matchCase, ref matchWholeWord, ref matchWildCards, ref matchSoundsLike, ref matchAllWordForms, ref forward,
 ref wrap, ref missing, ref replaceWith, ref missing, ref missing, ref missing, ref missing, ref missing);
@@ -941,7 +941,7 @@ ref wrap, ref missing, ref replaceWith, ref missing, ref missing, ref missing, r
                 forward = missing;
                 wrap = missing;
                 // "[48]" is empty unless PurposeExp is longer than 255 characters.
-                Val_7_repl = annul_podp;
+                Val_7_repl = WriteAllButLastPiece(worddocSelection, "[48]", annul_podp);
                 replaceWith = missing;
                 find_17.Execute(ref findText, ref matchCase, ref matchWholeWord, ref matchWildCards, ref matchSoundsLike, ref matchAllWordForms, ref forward,
 ref wrap, ref missing, ref Val_7_repl, ref missing, ref missing, ref missing, ref missing, ref missing);
@@ -1117,7 +1117,7 @@ ref wrap, ref missing, ref replaceWith, ref missing, ref missing, ref missing, r
                 matchAllWordForms = missing;
                 forward = missing;
                 wrap = missing;
-                Val_7_repl = recom8;
+                Val_7_repl = WriteAllButLastPiece(worddocSelection, "[43]", recom8);
                 replaceWith = missing;
                 find_52.Execute(ref findText, ref matchCase, ref matchWholeWord, ref matchWildCards, ref matchSoundsLike, ref matchAllWordForms, ref forward,
 ref wrap, ref missing, ref Val_7_repl, ref missing, ref missing, ref missing, ref missing, ref missing);
