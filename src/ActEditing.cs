@@ -62,7 +62,8 @@ namespace ActsExpertise
 
 
                 // The purpose text fills two template slots, [3] and [4]. The first slot takes at
-                // most 255 characters and the second takes the whole rest, with no upper bound.
+                // most 255 characters and the second takes the whole rest, written in steps when it
+                // is longer than that.
                 string PurposeExp_1 = "";
                 string PurposeExp_2 = "";
 
@@ -94,7 +95,7 @@ namespace ActsExpertise
                 {
                     // This branch is for texts longer than 5865 (23 × 255). Conclusion_24 gets
                     // everything from index 5865 on, so only this last piece can be longer than
-                    // 255.
+                    // 255; it is then written in steps.
                     if (act.Conclusion.Length > 5865)
                     {
                         Conclusion_1 = act.Conclusion.Substring(0, 255);
@@ -595,7 +596,7 @@ namespace ActsExpertise
                 object Nothing57 = System.Type.Missing;
                 object Nothing58 = System.Type.Missing;
                 object Nothing59 = System.Type.Missing;
-                object ReplaceWith4 = PurposeExp_2;
+                object ReplaceWith4 = WriteAllButLastPiece(sec, "[4]", PurposeExp_2);
                 object Nothing60 = System.Type.Missing;
                 object Nothing61 = System.Type.Missing;
                 object Nothing62 = System.Type.Missing;
@@ -1368,7 +1369,7 @@ namespace ActsExpertise
                 object Nothing561b = System.Type.Missing;
                 object Nothing562b = System.Type.Missing;
                 object Nothing563b = System.Type.Missing;
-                object ReplaceWith46 = Conclusion_24;
+                object ReplaceWith46 = WriteAllButLastPiece(sec, "[53]", Conclusion_24);
                 object Nothing564b = System.Type.Missing;
                 object Nothing565b = System.Type.Missing;
                 object Nothing566b = System.Type.Missing;
