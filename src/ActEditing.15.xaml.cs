@@ -52,7 +52,10 @@ namespace ActsExpertise
             }
             int i1 = 1;
             Save(i1,a.ParamGroup);
-            this.DialogResult = true;
+            if (!saveFailed)
+            {
+                this.DialogResult = true;
+            }
         }
         /// <summary>
         /// Builds the parameter through IDbCommand so it works with any ADO.NET provider.

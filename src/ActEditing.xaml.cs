@@ -17,6 +17,7 @@ namespace ActsExpertise
     public partial class ActEditing : Window
     {
         public bool Added = false;
+        private bool saveFailed = false;
 
         public ActEditing(int ExpID)
         {
@@ -110,12 +111,15 @@ namespace ActsExpertise
 
         /// <summary>
         /// Save(0, 0) shows the success message and passes no fallback parameter group.
-        /// DialogResult is set even if Save caught an error and only showed a message box.
+        /// DialogResult is set only when Save did not catch an error.
         /// </summary>
         private void button1_Click(object sender, RoutedEventArgs e)
         {            
             Save(0,0);
-            this.DialogResult = true;
+            if (!saveFailed)
+            {
+                this.DialogResult = true;
+            }
         }
 
         /// <summary>
@@ -137,6 +141,7 @@ namespace ActsExpertise
         /// </summary>
         public void Save(int u, int param)
         {
+            saveFailed = false;
             try
             {
                 string sep = System.Globalization.CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator;
@@ -357,9 +362,9 @@ namespace ActsExpertise
                                     }
 
                                     com2.Parameters.Clear();
-                                    // sum returns NULL when there are no rows, so FullsluchSum
-                                    // depends on how Convert handles that value.
-                                    com2.CommandText = @"select sum(S_SUM)
+                                    // coalesce makes the total 0 when there are no rows, so
+                                    // Convert never sees DBNull.
+                                    com2.CommandText = @"select coalesce(sum(S_SUM),0)
                                                                     from sank                                                                    
                                                                     where year(DATE_REPORT) = @sluchYear
                                                                                  and MCOD = @mcod
@@ -486,7 +491,7 @@ namespace ActsExpertise
                                     int SluchYear = Syear < currentAct.Year ? currentAct.Year : currentAct.Expertises.ElementAt(i).Event.EndDate.Year;
 
                                     com2.Parameters.Clear();
-                                    com2.CommandText = @"select sum(S_SUM)
+                                    com2.CommandText = @"select coalesce(sum(S_SUM),0)
                                                                     from sank
                                                                     where year(DATE_REPORT) =@sluchYear 
                                                                                  and MCOD=@mcod
@@ -597,6 +602,7 @@ namespace ActsExpertise
             }
             catch (Exception xe)
             {
+                saveFailed = true;
                 // Shows the innermost message, at most two levels deep, because wrapped exceptions
                 // usually carry the database error.
                 if (xe.InnerException != null)
