@@ -115,7 +115,7 @@ namespace ActsExpertise
                                                 FROM sank join Sanctions on sank.S_OSN=Sanctions.Kod
                                                 where YEAR(DATE_REPORT)=@year and MONTH(DATE_REPORT)=@month and MCOD=@mcod and USL_OK=@uslOk and type=@type and (@dateStartExp>=DSsank and (@dateStartExp<=DEsank or DEsank is null)) and (ID_AKT>0 or ID_AKT is null)
                                                 group by IDCASE) as qqq join sank on sank.IDCASE=qqq.IDCASE join Sanctions on sank.S_OSN=Sanctions.Kod
-                                                where S_SUM=ms and type=1 and S_CODE=mincode
+                                                where S_SUM=ms and type=@type and S_CODE=mincode
                                                 group by Sanctions.Code)qwq
                                                 ";
                 // Null values are sent as DBNull, because ADO.NET rejects a plain null parameter
@@ -143,7 +143,7 @@ namespace ActsExpertise
                                                 FROM sank join Sanctions on sank.S_OSN=Sanctions.Kod
                                                 where YEAR(DATE_REPORT)=@year and MONTH(DATE_REPORT)=@month and MCOD=@mcod and USL_OK=@uslOk and type=@type and (@dateStartExp>=DSsank and (@dateStartExp<=DEsank or DEsank is null)) and (ID_AKT>0 or ID_AKT is null)
                                                 group by IDCASE) as qqq join sank on sank.IDCASE=qqq.IDCASE join Sanctions on sank.S_OSN=Sanctions.Kod
-                                                where S_SUM=ms and type=1 and S_CODE=mincode
+                                                where S_SUM=ms and type=@type and S_CODE=mincode
                                                 group by Sanctions.Code";
                 var dr = dbComm.ExecuteReader();
                 // Both arrays are sized from the count query, so they match the number of codes
@@ -159,8 +159,8 @@ namespace ActsExpertise
                 }
                 // Same copy and insert pattern as the case rows. The block starts at template row
                 // 34, shifted down by the i - 1 rows inserted above. With 3 cases it starts at row
-                // 36. After the loop, j equals kol. When kol is 0, no row is written and j stays
-                // 0.
+                // 36. After the loop, j equals kol. When kol is 0, no row is written and j is set
+                // to 1, as the template row stays in place.
                 for (j = 0; j < kol; j++)
                 {
                     if (j != kol - 1)
@@ -170,6 +170,10 @@ namespace ActsExpertise
                     }
                     ws.Cells[34 + (i - 1) + j, 8] = Code[j];
                     ws.Cells[34 + (i - 1) + j, 10] = sum[j];
+                }
+                if (j == 0)
+                {
+                    j = 1;
                 }
             }
 
