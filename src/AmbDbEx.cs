@@ -281,17 +281,14 @@ namespace ActsExpertise
                             // then overwrites most of its fields.
                             if (mcodp == 0 || act.ExpTypeId == 6 || act.ExpTypeId == 7)
                             {
-                                info1 = String.Format(@"SELECT TOP 1 'PolicyNumber','DocNumber',DATE_REPORT StartDate,DATE_REPORT EndDate,sum(S_SUM) fp_tp,'Diag',DATE_REPORT RepStartDate,IDCASE Id
-                                    FROM sank
-                                    where YEAR(DATE_REPORT)=2015
-                                    group by DATE_REPORT ,IDCASE");
+                                info1 = String.Format(@"SELECT 'PolicyNumber','DocNumber',@date_rep StartDate,@date_rep EndDate,CAST(0 AS money) fp_tp,'Diag',@date_rep RepStartDate,@idcase Id");
 
 
                                 foreach (var expertise in act.Expertises)
                                 {
-                                    // The expertise object itself is passed as the parameter
-                                    // object, and Single() throws if the query returns no row.
-                                    expertise.Event = sankReader.Connection.Query<Event>(info1, expertise).Single();
+                                    // The query has no FROM, so it always returns exactly one row
+                                    // carrying the case id and the act's start date.
+                                    expertise.Event = sankReader.Connection.Query<Event>(info1, new { idcase = expertise.ForeignId, date_rep = date_2 }).Single();
 
                                 }
                             }
@@ -474,8 +471,8 @@ namespace ActsExpertise
                                 }
                             }
                             // Without a report row the first expertise's document, policy and sum
-                            // are cleared. This throws if the act has no expertises.
-                            if (mcodp == 0)
+                            // are cleared. Nothing is cleared if the act has no expertises.
+                            if (mcodp == 0 && act.Expertises.Count > 0)
                             {
                                 act.Expertises.ElementAt(0).Event.DocNumber = "";
                                 act.Expertises.ElementAt(0).Event.PolicyNumber = "";
