@@ -111,7 +111,7 @@ namespace ActsExpertise
                     sssss = Convert.ToString(_Wo.Cells[i, 7].Value2);
                     ssssss = Convert.ToString(_Wo.Cells[i, 8].Value2);
                     sss = Convert.ToString(_Wo.Cells[i, 13].Value2);
-                    d = Convert.ToDateTime(Convert.ToString(_Wo.Cells[i, 24].Value2));
+                    d = _Wo.Cells[i, 24].Value2 is double ? DateTime.FromOADate(_Wo.Cells[i, 24].Value2) : Convert.ToDateTime(Convert.ToString(_Wo.Cells[i, 24].Value2));
 
                     // ExecuteScalar gives null when no row matches, and Convert.ToInt32 turns that
                     // into 0.
