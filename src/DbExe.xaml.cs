@@ -186,6 +186,7 @@ namespace ActsExpertise
                                                 comd.Parameters.Add("@summav", FirebirdSql.Data.FirebirdClient.FbDbType.Decimal).Direction = System.Data.ParameterDirection.Output;
                                                 comd.Parameters.Add("@sl_count", FirebirdSql.Data.FirebirdClient.FbDbType.Integer).Direction = System.Data.ParameterDirection.Output;
 
+                                                caseCount = 0;
                                                 try
                                                 {
                                                     // The procedure's result row is read instead of the
@@ -195,7 +196,7 @@ namespace ActsExpertise
                                                     while (dr.Read())
                                                     {
                                                         // If no row comes back, or the call throws,
-                                                        // caseCount keeps the value from the previous pass.
+                                                        // caseCount stays 0.
                                                         caseCount = dr[1] is System.DBNull ? 0 : Convert.ToInt32(dr[1]);
                                                     }
                                                     dr.Close();
