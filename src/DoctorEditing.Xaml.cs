@@ -59,14 +59,20 @@ namespace ActsExpertise
                 {
                     rtfoms = 0;
                 }
+                int codeValue;
+                if (!int.TryParse(code.Text, out codeValue))
+                {
+                    MessageBox.Show("Упс");
+                    return;
+                }
                 DbCommand com = worker.CreateCommand();
                 com.CommandText = "select ExpertID from Experts where ExpertID=@id";
                 AddParameter(com, "@id", code.Text);
                 // DBNull from a missing row means a new expert, so ExpertID 0 always takes the
                 // insert path.
                 int rez = com.ExecuteScalar() is DBNull ? 0 : Convert.ToInt32(com.ExecuteScalar());
-                // A non-numeric code throws FormatException here, after the lookup.
-                if (rez == Convert.ToInt32(code.Text) || rez == 0)
+                // A non-numeric code is rejected before the lookup.
+                if (rez == codeValue || rez == 0)
                 {
                     com.Parameters.Clear();
                     AddParameter(com, "@id", code.Text);
