@@ -35,14 +35,20 @@ namespace ActsExpertise
         {
             using (DbWorker worker = new DbWorker(ActsDb.Current))
             {
+                int codeValue;
+                if (!int.TryParse(code.Text, out codeValue))
+                {
+                    MessageBox.Show("Упс");
+                    return;
+                }
                 DbCommand com = worker.CreateCommand();
                 com.CommandText = "select ID from Economists where ID=@id";
                 AddParameter(com, "@id", code.Text);
                 // A missing row returns DBNull, which counts as 0 and means a new code, so an
                 // existing economist with ID 0 is inserted again.
                 int rez = com.ExecuteScalar() is DBNull ? 0 : Convert.ToInt32(com.ExecuteScalar());
-                // A non-numeric code throws FormatException here, after the lookup.
-                if (rez == Convert.ToInt32(code.Text) || rez == 0)
+                // A non-numeric code is rejected before the lookup.
+                if (rez == codeValue || rez == 0)
                 {
                     // The lookup parameter is cleared before the write's parameters are bound,
                     // because the command object is reused.
