@@ -177,18 +177,18 @@ namespace ActsExpertise
                   " 'I22', 'I22.0','I22.1','I22.8','I22.9','I24','I24.0','I24.1','I24.8','I24.9')" });
               items.Add(new ItemOKS_ONMK
               { Kod = 2, Name = "ОНМК", Decryption = "G45, I60, I61, I62, I63, I64, I65, I66",
-              DiagSelect = "CodeOsnDiag in ('I63', 'I63.0', 'I63.1', 'I63.2', 'I63.3', 'I63.4', 'I63.5', "+
+              DiagSelect = "(CodeOsnDiag in ('I63', 'I63.0', 'I63.1', 'I63.2', 'I63.3', 'I63.4', 'I63.5', "+
               "'I63.6', 'I63.8', 'I63.9','I64','I60','I60.0','I60.1','I60.2','I60.3','I60.4','I60.5','I60.6','I60.7','I60.8','I60.9',"+
               "'I61','I61.0','I61.1','I61.2','I61.3','I61.4','I61.5','I61.6','I61.8','I61.9','I62'," +
-              "'I62.0','I62.1','I62.9','G45','G45.0','G45.1','G45.2','G45.3','G45.4','G45.8','G45.9')" });
+              "'I62.0','I62.1','I62.9','G45','G45.0','G45.1','G45.2','G45.3','G45.4','G45.8','G45.9') or CodeOsnDiag like ('I65%') or CodeOsnDiag like ('I66%'))" });
               // This list is the union of the Kod 1 and Kod 2 lists. Any change to either of those
               // lists has to be repeated here to keep the combined filter consistent.
               items.Add(new ItemOKS_ONMK { Kod = 3, Name = "ОКС и ОНМК",Decryption = "I20.0, I21, I22, I24, G45, I60, I61, I62, I63, I64, I65, I66",
-DiagSelect = "CodeOsnDiag in ('I20.0', 'I21', 'I21.0', 'I21.1', 'I21.2', 'I21.3', 'I21.4', 'I21.9', 'I22', 'I22.0','I22.1','I22.8',"+
+DiagSelect = "(CodeOsnDiag in ('I20.0', 'I21', 'I21.0', 'I21.1', 'I21.2', 'I21.3', 'I21.4', 'I21.9', 'I22', 'I22.0','I22.1','I22.8',"+
 "'I22.9','I24','I24.0','I24.1','I24.8','I24.9',"+
 "'I63', 'I63.0', 'I63.1', 'I63.2', 'I63.3', 'I63.4', 'I63.5', 'I63.6', 'I63.8', 'I63.9','I64','I60','I60.0','I60.1','I60.2','I60.3','I60.4'," +
                   "'I60.5','I60.6','I60.7','I60.8','I60.9','I61','I61.0','I61.1','I61.2','I61.3','I61.4','I61.5','I61.6','I61.8','I61.9','I62'," +
-              "'I62.0','I62.1','I62.9','G45','G45.0','G45.1','G45.2','G45.3','G45.4','G45.8','G45.9')" });
+              "'I62.0','I62.1','I62.9','G45','G45.0','G45.1','G45.2','G45.3','G45.4','G45.8','G45.9') or CodeOsnDiag like ('I65%') or CodeOsnDiag like ('I66%'))" });
               // Prefix match with LIKE picks up every subcode, so 'N97.0' and 'Z31.10' both
               // qualify.
               items.Add(new ItemOKS_ONMK { Kod = 4, Name = "ЭКО", Decryption = "N97, Z31.1", DiagSelect = "(CodeOsnDiag like ('N97%') or CodeOsnDiag like ('Z31.1%')) " });
