@@ -90,7 +90,7 @@ namespace ActsExpertise
                         ks = 1;
                     };
                     //форматируем даты начала и окончания периода
-                    string s = Convert.ToString(Utils.getLastDayOfMonth(DateV.Year, DateV.Month));
+                    string s = "1";
                     // Building the date from text depends on the current culture accepting
                     // year-month-day order.
                     DateTime date = Convert.ToDateTime(DateV.Year + "-" + DateV.Month + "-" + s);
