@@ -72,7 +72,9 @@ namespace ActsExpertise
                                 worker2.CommandText = string.Format("select count(*) from Experts where FromTFOMS=0 and ExpertId=" + id);
                                 if (Convert.ToInt32(worker2.ExecuteScalar()) == 0)
                                 {
-                                    worker2.CommandText = "INSERT INTO Experts (ExpertId,FullName,Speciality,EditingDate,FromTFOMS,EndDate)VALUES (" + id + ",@name,@spec,'" + edate.Date + "',0,'" + ed.Date + "')";
+                                    worker2.CommandText = "INSERT INTO Experts (ExpertId,FullName,Speciality,EditingDate,FromTFOMS,EndDate)VALUES (" + id + ",@name,@spec,@edate,0,@ed)";
+                                    AddParameter(worker2, "@edate", edate.Date);
+                                    AddParameter(worker2, "@ed", ed.Date);
                                     AddParameter(worker2, "@name", name);
                                     AddParameter(worker2, "@spec", spec);
                                     worker2.ExecuteNonQuery();
