@@ -50,7 +50,7 @@ namespace ActsExpertise
                                                     group by MCOD)as qqq", month, year, s_tip, s_ist);
                 // The number of distinct organisations sizes id_MO and name_MO. The list query
                 // below also joins MO, so an organisation code missing from MO gives fewer rows
-                // than col, and the unread slots stay 0 and null.
+                // than col, and col is then cut to the rows read.
                 col = System.Convert.ToInt32(comm.ExecuteScalar());
                 if (col > 0)
                 {
@@ -72,6 +72,7 @@ namespace ActsExpertise
                         i++;
                     }
                     rd.Close();
+                    col = i;
                     for (int y = 0; y < col; y++)
                     {
                         string glv = "";
@@ -129,7 +130,7 @@ namespace ActsExpertise
                         int count = 0;
                         while (rd.Read())
                         {
-                            Decimal sum_act = Convert.ToDecimal(rd[1]);
+                            Decimal sum_act = rd[1] == DBNull.Value ? 0 : Convert.ToDecimal(rd[1]);
                             count = Convert.ToInt32(rd[0]);
                             i++;
                         }
@@ -258,7 +259,7 @@ namespace ActsExpertise
                                         comm_u.CommandText = "get_info_notification";
                                         comm_u.CommandType = CommandType.StoredProcedure;
                                         comm_u.Parameters.Add("@mcod", FbDbType.Integer).Value = id_MO[y];
-                                        comm_u.Parameters.Add("@date_report", FbDbType.Integer).Value = date_e;
+                                        comm_u.Parameters.Add("@date_report", FbDbType.Date).Value = date_e;
                                         comm_u.Parameters.Add("@usl_ok", FbDbType.Integer).Value = ty;
                                         comm_u.Parameters.Add("@s_tip", FbDbType.Integer).Value = s_tip;
                                         comm_u.Parameters.Add("@name_usl_ok", FbDbType.VarChar).Direction = ParameterDirection.Output;
@@ -311,7 +312,7 @@ namespace ActsExpertise
                                         comm_u.CommandText = "get_info_notification";
                                         comm_u.CommandType = CommandType.StoredProcedure;
                                         comm_u.Parameters.Add("@mcod", FbDbType.Integer).Value = id_MO[y];
-                                        comm_u.Parameters.Add("@date_report", FbDbType.Integer).Value = date_e;
+                                        comm_u.Parameters.Add("@date_report", FbDbType.Date).Value = date_e;
                                         comm_u.Parameters.Add("@usl_ok", FbDbType.Integer).Value = oo;
                                         comm_u.Parameters.Add("@s_tip", FbDbType.Integer).Value = s_tip;
                                         comm_u.Parameters.Add("@name_usl_ok", FbDbType.VarChar).Direction = ParameterDirection.Output;
@@ -347,28 +348,28 @@ namespace ActsExpertise
                             {
                                 if (usl_ok[j] == 300)
                                 {
-                                    ws.Rows[15 + j, Type.Missing].Copy();
-                                    ws.Rows[15 + j, Type.Missing].Insert();
-                                    ws.Rows[15 + j, Type.Missing].Copy();
-                                    ws.Rows[15 + j, Type.Missing].Insert();
-                                    ws.Rows[15 + j, Type.Missing].Copy();
-                                    ws.Rows[15 + j, Type.Missing].Insert();
+                                    ws.Rows[15 + j + count_1, Type.Missing].Copy();
+                                    ws.Rows[15 + j + count_1, Type.Missing].Insert();
+                                    ws.Rows[15 + j + count_1, Type.Missing].Copy();
+                                    ws.Rows[15 + j + count_1, Type.Missing].Insert();
+                                    ws.Rows[15 + j + count_1, Type.Missing].Copy();
+                                    ws.Rows[15 + j + count_1, Type.Missing].Insert();
                                 }
                                 else if (usl_ok[j] == 304)
                                 {
-                                    ws.Rows[15 + j, Type.Missing].Copy();
-                                    ws.Rows[15 + j, Type.Missing].Insert();
-                                    ws.Rows[15 + j, Type.Missing].Copy();
-                                    ws.Rows[15 + j, Type.Missing].Insert();
-                                    ws.Rows[15 + j, Type.Missing].Copy();
-                                    ws.Rows[15 + j, Type.Missing].Insert();
-                                    ws.Rows[15 + j, Type.Missing].Copy();
-                                    ws.Rows[15 + j, Type.Missing].Insert();
+                                    ws.Rows[15 + j + count_1, Type.Missing].Copy();
+                                    ws.Rows[15 + j + count_1, Type.Missing].Insert();
+                                    ws.Rows[15 + j + count_1, Type.Missing].Copy();
+                                    ws.Rows[15 + j + count_1, Type.Missing].Insert();
+                                    ws.Rows[15 + j + count_1, Type.Missing].Copy();
+                                    ws.Rows[15 + j + count_1, Type.Missing].Insert();
+                                    ws.Rows[15 + j + count_1, Type.Missing].Copy();
+                                    ws.Rows[15 + j + count_1, Type.Missing].Insert();
                                 }
                                 else
                                 {
-                                    ws.Rows[15 + j, Type.Missing].Copy();
-                                    ws.Rows[15 + j, Type.Missing].Insert();
+                                    ws.Rows[15 + j + count_1, Type.Missing].Copy();
+                                    ws.Rows[15 + j + count_1, Type.Missing].Insert();
                                 }
                             }
                             else
@@ -379,51 +380,51 @@ namespace ActsExpertise
                                 // the matching branch above.
                                 if (usl_ok[j] == 300)
                                 {
-                                    ws.Rows[15 + j, Type.Missing].Copy();
-                                    ws.Rows[15 + j, Type.Missing].Insert();
-                                    ws.Rows[15 + j, Type.Missing].Copy();
-                                    ws.Rows[15 + j, Type.Missing].Insert();
+                                    ws.Rows[15 + j + count_1, Type.Missing].Copy();
+                                    ws.Rows[15 + j + count_1, Type.Missing].Insert();
+                                    ws.Rows[15 + j + count_1, Type.Missing].Copy();
+                                    ws.Rows[15 + j + count_1, Type.Missing].Insert();
                                 }
                                 if (usl_ok[j] == 304)
                                 {
-                                    ws.Rows[15 + j, Type.Missing].Copy();
-                                    ws.Rows[15 + j, Type.Missing].Insert();
-                                    ws.Rows[15 + j, Type.Missing].Copy();
-                                    ws.Rows[15 + j, Type.Missing].Insert();
-                                    ws.Rows[15 + j, Type.Missing].Copy();
-                                    ws.Rows[15 + j, Type.Missing].Insert();
+                                    ws.Rows[15 + j + count_1, Type.Missing].Copy();
+                                    ws.Rows[15 + j + count_1, Type.Missing].Insert();
+                                    ws.Rows[15 + j + count_1, Type.Missing].Copy();
+                                    ws.Rows[15 + j + count_1, Type.Missing].Insert();
+                                    ws.Rows[15 + j + count_1, Type.Missing].Copy();
+                                    ws.Rows[15 + j + count_1, Type.Missing].Insert();
                                 }
                             }  
-                            // count_1 adds up the extra sub-line rows written so far, so plain
+                            // count_1 adds up the extra sub-line rows written so far, so
                             // acts that come later are shifted down by that many rows. For
                             // example, if act 0 is code 300, count_1 becomes 2 and plain act 1
-                            // lands on row 15 + 1 + 2 = 18. Rows for codes 300 and 304 are placed
-                            // at 15 + j without that offset.
+                            // lands on row 15 + 1 + 2 = 18. Rows for codes 300 and 304 use the
+                            // same offset.
                             if (usl_ok[j] == 300)
                             {
-                                ws.Cells[15 + j, 1] = USL_OK;
-                                ws.Cells[15 + j, 2] = number[j];
-                                ws.Cells[15 + j, 3] = date[j];
-                                ws.Cells[15 + j, 4] = sum_[j];
-                                ws.Cells[(15 + j) + 1, 1] = USL_OK_;
-                                ws.Cells[(15 + j) + 2, 1] = USL_OK__;
-                                ws.Cells[(15 + j) + 1, 4] = sum_d[0];
-                                ws.Cells[(15 + j) + 2, 4] = sum_d[1];
+                                ws.Cells[15 + j + count_1, 1] = USL_OK;
+                                ws.Cells[15 + j + count_1, 2] = number[j];
+                                ws.Cells[15 + j + count_1, 3] = date[j];
+                                ws.Cells[15 + j + count_1, 4] = sum_[j];
+                                ws.Cells[(15 + j + count_1) + 1, 1] = USL_OK_;
+                                ws.Cells[(15 + j + count_1) + 2, 1] = USL_OK__;
+                                ws.Cells[(15 + j + count_1) + 1, 4] = sum_d[0];
+                                ws.Cells[(15 + j + count_1) + 2, 4] = sum_d[1];
                                 count_1++;
                                 count_1++;
                             }
                             else if (usl_ok[j] == 304)
                             {
-                                ws.Cells[15 + j, 1] = USL_OK;
-                                ws.Cells[15 + j, 2] = number[j];
-                                ws.Cells[15 + j, 3] = date[j];
-                                ws.Cells[15 + j, 4] = sum_[j];
-                                ws.Cells[(15 + j) + 1, 1] = USL_OK_;
-                                ws.Cells[(15 + j) + 2, 1] = USL_OK__;
-                                ws.Cells[(15 + j) + 3, 1] = USL_OK___;
-                                ws.Cells[(15 + j) + 1, 4] = sum_c[0];
-                                ws.Cells[(15 + j) + 2, 4] = sum_c[1];
-                                ws.Cells[(15 + j) + 3, 4] = sum_c[2];
+                                ws.Cells[15 + j + count_1, 1] = USL_OK;
+                                ws.Cells[15 + j + count_1, 2] = number[j];
+                                ws.Cells[15 + j + count_1, 3] = date[j];
+                                ws.Cells[15 + j + count_1, 4] = sum_[j];
+                                ws.Cells[(15 + j + count_1) + 1, 1] = USL_OK_;
+                                ws.Cells[(15 + j + count_1) + 2, 1] = USL_OK__;
+                                ws.Cells[(15 + j + count_1) + 3, 1] = USL_OK___;
+                                ws.Cells[(15 + j + count_1) + 1, 4] = sum_c[0];
+                                ws.Cells[(15 + j + count_1) + 2, 4] = sum_c[1];
+                                ws.Cells[(15 + j + count_1) + 3, 4] = sum_c[2];
                                 count_1++;
                                 count_1++;
                                 count_1++;
@@ -468,7 +469,9 @@ namespace ActsExpertise
                         // the folder gets the same path.
                         string path = System.Environment.CurrentDirectory + @"\" + dir + @"\Уведомление по " + NameTpod + "(" + name_MO[y].Replace("\"", "") + ").xls";
                         // xlWorkbookNormal keeps the legacy .xls format that matches the
-                        // extension.
+                        // extension. With alerts off, an earlier file is overwritten without a
+                        // prompt.
+                        excelApp.DisplayAlerts = false;
                         wb.SaveAs(path, Microsoft.Office.Interop.Excel.XlFileFormat.xlWorkbookNormal, AccessMode: Microsoft.Office.Interop.Excel.XlSaveAsAccessMode.xlNoChange);
                         excelApp.Quit();
                     }
