@@ -39,21 +39,21 @@ namespace ActsExpertise
             using (DbWorker wrk = new DbWorker(sank.Current))
             {
                 DbCommand cmd = wrk.CreateCommand();
-                // Counts the distinct MCOD values so the arrays below can be sized. This query and
+                // Counts the distinct MCOD and ShortName pairs so the arrays below can be sized. This query and
                 // the next must use the same filter, or the reader loop can run past the arrays.
                 cmd.CommandText = string.Format(@"select count(*)
-                                                    from(select MCOD
-                                                    from Acts a join sank s on a.Id=s.ID_AKT join MTypes mt on mt.Id=s.USL_OK
+                                                    from(select MCOD,ShortName
+                                                    from Acts a join sank s on a.Id=s.ID_AKT join MTypes mt on mt.Id=s.USL_OK join MO m on m.Code=a.MedOrgCode
                                                     where MONTH(DATE_REPORT)={0} and YEAR(DATE_REPORT)={1} and S_TIP=1
-                                                    group by MCOD)as qqq", month, year);
+                                                    group by MCOD,ShortName)as qqq", month, year);
                 count = Convert.ToInt32(cmd.ExecuteScalar());
 
                 if (count > 0)
                 {
                     int[] mcod = new int[count];
                     string[] short_mo = new string[count];
-                    // Joins MO to get ShortName. An MCOD with two ShortName rows would give more
-                    // rows than count, and the loop below would index past the end of mcod.
+                    // Joins MO to get ShortName. The count above uses the same join and grouping,
+                    // so the rows read match count.
                     cmd.CommandText = string.Format(@"select MCOD,ShortName
                                                         from Acts a join sank s on a.Id=s.ID_AKT join MTypes mt on mt.Id=s.USL_OK join MO m on m.Code=a.MedOrgCode
                                                         where MONTH(DATE_REPORT)={0} and YEAR(DATE_REPORT)={1} and S_TIP=1
@@ -91,9 +91,12 @@ namespace ActsExpertise
                         reader.Close();
 
                         Microsoft.Office.Interop.Excel.Application excelapp = new Microsoft.Office.Interop.Excel.Application();
+                        Microsoft.Office.Interop.Excel.Workbook mybooks = null;
+                        try
+                        {
                         // The template path depends on Environment.CurrentDirectory, so the
                         // working directory must contain Templates.
-                        Microsoft.Office.Interop.Excel.Workbook mybooks = excelapp.Workbooks.Open(Environment.CurrentDirectory + "\\Templates\\Уведомление(Астра-мед).xls");
+                        mybooks = excelapp.Workbooks.Open(Environment.CurrentDirectory + "\\Templates\\Уведомление(Астра-мед).xls");
                         Microsoft.Office.Interop.Excel.Worksheet sheet = (Microsoft.Office.Interop.Excel.Worksheet)mybooks.Worksheets[1];
                         // Header cells: organisation name, chief doctor, and the signer text taken
                         // from comboBox3.
@@ -103,9 +106,8 @@ namespace ActsExpertise
 
 
                         // Only the act count (column 0) is used, to size the arrays. The inner
-                        // subquery groups by IDCASE here but by IDCASE,usl_ok in the detail query,
-                        // so the two row counts can differ. If the detail query returns more rows
-                        // than this count, the fill loop throws.
+                        // subquery groups by IDCASE,usl_ok as in the detail query, so the two row
+                        // counts match.
                         cmd.CommandText = string.Format(@"select COUNT(*),sum(sum_act)
 								from(
 								select ActNumber,DateStarts,sum(ms)as sum_act,MCOD,MTypeId
@@ -115,7 +117,7 @@ namespace ActsExpertise
                                                                         SELECT IDCASE,max(s_sum)ms,min(S_CODE)mincode
 																					FROM sank join Sanctions on sank.S_OSN=Sanctions.Kod
                                                                                     where MONTH(DATE_REPORT)={0} and YEAR(DATE_REPORT)={1} and MCOD={2} and type=1 and ('{3}'>=DSsank and ('{4}'<=DEsank or DEsank is null)) and S_IST=1 and S_TIP=1
-	                                                                                  group by IDCASE) as qqq join sank on sank.IDCASE=qqq.IDCASE join Sanctions on sank.S_OSN=Sanctions.Kod
+	                                                                                  group by IDCASE,usl_ok) as qqq join sank on sank.IDCASE=qqq.IDCASE join Sanctions on sank.S_OSN=Sanctions.Kod
                                                                                   where S_SUM=ms and type=1 and ('{3}'>=DSsank and ('{4}'<=DEsank or DEsank is null)) and S_TIP=1  and S_CODE=mincode
 											group by qqq.IDCASE,Sanctions.Code,Sanctions.Id,ID_AKT,DATE_REPORT,MCOD,ms)as s on a.Id=s.ID_AKT
 								where MONTH(DATE_REPORT)={0} and YEAR(DATE_REPORT)={1} and MCOD={2} 
@@ -125,7 +127,7 @@ namespace ActsExpertise
                         int count_act = 0;
                         while (reader.Read())
                         {
-                            Convert.ToDecimal(reader[1]);
+                            if (!(reader[1] is DBNull)) Convert.ToDecimal(reader[1]);
                             count_act = Convert.ToInt32(reader[0]);
                             i++;
                         }
@@ -286,9 +288,7 @@ namespace ActsExpertise
                                         cmd3006.CommandText = "get_info_notification";
                                         cmd3006.CommandType = System.Data.CommandType.StoredProcedure;
                                         cmd3006.Parameters.Add("@mcod", FbDbType.Integer).Value = mcod[t];
-                                        // DateEnd is bound to a parameter declared as Integer. The
-                                        // provider must convert the DateTime when it sends it.
-                                        cmd3006.Parameters.Add("@date_report", FbDbType.Integer).Value = DateEnd;
+                                        cmd3006.Parameters.Add("@date_report", FbDbType.Date).Value = DateEnd;
                                         cmd3006.Parameters.Add("@usl_ok", FbDbType.Integer).Value = usl_ok;
                                         cmd3006.Parameters.Add("@s_tip", FbDbType.Integer).Value = id_tip;
                                         // The output parameters are declared, but the results are
@@ -357,7 +357,7 @@ namespace ActsExpertise
                                         cmd3008.CommandText = "get_info_notification";
                                         cmd3008.CommandType = System.Data.CommandType.StoredProcedure;
                                         cmd3008.Parameters.Add("@mcod", FbDbType.Integer).Value = mcod[t];
-                                        cmd3008.Parameters.Add("@date_report", FbDbType.Integer).Value = DateEnd;
+                                        cmd3008.Parameters.Add("@date_report", FbDbType.Date).Value = DateEnd;
                                         cmd3008.Parameters.Add("@usl_ok", FbDbType.Integer).Value = usl_ok;
                                         cmd3008.Parameters.Add("@s_tip", FbDbType.Integer).Value = id_tip;
                                         cmd3008.Parameters.Add("@name_usl_ok", FbDbType.VarChar).Direction = System.Data.ParameterDirection.Output;
@@ -395,13 +395,19 @@ namespace ActsExpertise
                         // Double quotes are stripped from the short name because they are not
                         // allowed in Windows file names. Other illegal characters are not handled.
                         string way = Environment.CurrentDirectory + "\\" + path + "\\" + "Уведомление по МЭК(" + short_mo[t].Replace("\"", "") + ").xls";
-                        // xlWorkbookNormal matches the .xls extension. A file with the same name
-                        // triggers Excel's overwrite handling.
+                        // xlWorkbookNormal matches the .xls extension. With alerts off, a file with
+                        // the same name is overwritten without a prompt.
+                        excelapp.DisplayAlerts = false;
                         mybooks.SaveAs(way, XlFileFormat.xlWorkbookNormal);
-                        // Quit is only reached on success. An exception earlier in the pass leaves
-                        // this Excel process running.
-                        excelapp.Quit();
                         #endregion
+                        }
+                        finally
+                        {
+                            // The workbook is closed and Excel quit whether or not the pass succeeded.
+                            if (mybooks != null)
+                                mybooks.Close(false);
+                            excelapp.Quit();
+                        }
                     }
                     MessageBox.Show("Выгрузка завершена");
                 }

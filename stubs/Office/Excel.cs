@@ -19,6 +19,7 @@ namespace Microsoft.Office.Interop.Excel
 		Sheets Worksheets { get; }
 		bool Visible { get; set; }
 		bool UserControl { get; set; }
+		bool DisplayAlerts { get; set; }
 		void Quit();
 	}
 
@@ -44,6 +45,7 @@ namespace Microsoft.Office.Interop.Excel
 			[Optional] object WriteResPassword, [Optional] object ReadOnlyRecommended, [Optional] object CreateBackup,
 			[Optional] object AccessMode, [Optional] object ConflictResolution, [Optional] object AddToMru,
 			[Optional] object TextCodepage, [Optional] object TextVisualLayout, [Optional] object Local);
+		void Close([Optional] object SaveChanges, [Optional] object Filename, [Optional] object RouteWorkbook);
 	}
 
 	[ComImport, Guid("3B0E6C51-7A1D-4C2E-9F10-5E1A00000005")]
@@ -90,6 +92,7 @@ namespace Microsoft.Office.Interop.Excel
 		public Sheets Worksheets => books[books.Count - 1];
 		public bool Visible { get; set; }
 		public bool UserControl { get; set; }
+		public bool DisplayAlerts { get; set; }
 		public void Quit() { }
 
 		public Workbook Add([Optional] object Template)
@@ -153,6 +156,9 @@ namespace Microsoft.Office.Interop.Excel
 			}
 			File.WriteAllLines((string)Filename, lines);
 		}
+
+		// The workbook lives only in memory, so closing it has nothing to write or release.
+		public void Close([Optional] object SaveChanges, [Optional] object Filename, [Optional] object RouteWorkbook) { }
 	}
 
 	public class WorksheetClass : Worksheet
