@@ -261,8 +261,9 @@ namespace ActsExpertise
 						// Quotes are removed from the short name because the name becomes part of
 						// the file name.
 						string fileName = Environment.CurrentDirectory + "\\" + path + "\\Уведомление по " + comp + "(" + Name[j].Replace("\"", "") + ").xls";
-						// SaveAs overwrites a file of the same name from an earlier run for the
-						// same month, review type and organisation.
+						// With alerts off, SaveAs overwrites a file of the same name from an earlier
+						// run for the same month, review type and organisation.
+						ex.DisplayAlerts = false;
 						wb.SaveAs(fileName, Microsoft.Office.Interop.Excel.XlFileFormat.xlWorkbookNormal); //сохранение книги Уведомления
 						// Quit is called only after a successful save; an exception on the way
 						// leaves the Excel process running.
@@ -379,15 +380,15 @@ namespace ActsExpertise
 						cmd.CommandText = string.Format(@"select COUNT(*),sum(sum_act)
                                                             from(
                                                             select ActNumber,DateStarts,sum(S_SUM)as sum_act,MCOD,USL_OK
-                                                            from Acts a join sank s on a.Id=s.ID_AKT
-                                                            where S_PENALTY>0 and MONTH(DateStarts)={0} and YEAR(DateStarts)={1} and MCOD={2} and S_TIP={3}
-                                                            group by ActNumber,ReportNumber,DateStarts,MCOD,USL_OK) as qqq", month, year, mcod[j], s_tip);
+                                                            from Acts a join sank s on a.Id=s.ID_AKT join MTypes mt on mt.Id=s.USL_OK join Sanctions sc on s.S_OSN=sc.Kod
+                                                            where S_PENALTY>0 and MONTH(DateStarts)={0} and YEAR(DateStarts)={1} and MCOD={2} and S_TIP={3} and  DEsank is null
+                                                            group by ActNumber,ReportNumber,DateStarts,MCOD,USL_OK,text,S_TIP,Code,sc.id,month,year) as qqq", month, year, mcod[j], s_tip);
 						reader = cmd.ExecuteReader();
 						t = 0;
 						int kol1 = 0;
 						while (reader.Read()) //кол-во записей по МО за определенный месяц и год(сумма не используется)
 						{
-							decimal S = Convert.ToDecimal(reader[1]);
+							decimal S = reader[1] == DBNull.Value ? 0 : Convert.ToDecimal(reader[1]);
 							kol1 = Convert.ToInt32(reader[0]);
 							t++;
 						}
@@ -462,14 +463,7 @@ namespace ActsExpertise
 							// sum10 holds only the current row's penalty and is not added up, so
 							// each order carries the amount of its own row.
 							sum10 = penalty.CalculatePenalty(aa) * sum_act[i] / 100;
-							if (i == 0)
-							{
-								member = nomer_akta[i];
-							}
-							if (i >= 1)
-							{
-								member += "," + nomer_akta[i];
-							}
+							member = nomer_akta[i];
 							sheet.Cells[32, 5] = (penalty.CalculatePenalty(aa) * sum_act[i] / 100).ToString("00.00");
 							double isum = Convert.ToDouble(sum10);
 							String pred_num;
@@ -502,9 +496,8 @@ namespace ActsExpertise
 							{
 								kol = "";
 							}
-							// member keeps growing across rows, so every later order for the same
-							// organisation also lists the earlier act numbers and repeats the
-							// period text.
+							// member is set anew for each row, so every order lists only its own
+							// act number followed by the period text once.
 							member += " с " + fd.ToString("dd.MM.yyyy") + "г. по " + ld.ToString("dd.MM.yyyy") + "г.";
 							sheet.Cells[26, 1] = "В соответствии с частью 1 статьи 41 Федерального закона от 29.11.2010 №326-ФЗ «Об обязательном медицинском страховании в Российской Федерации», договором " + numContract + " от " + numContractDate + "г. на оказание и оплату медицинской помощи по ОМС по результатам " + word + " составлен" + kol + " акт" + kol + ": " + member + ". По актам установлены следующие нарушения в соответствии с перечнем оснований для отказа в оплате медицинской помощи (уменьшения оплаты медицинской помощи), предусматривающие оплату медицинской организацией штрафных санкций:";
 							sheet.Cells[34, 1] = "Медицинская организация  обязана в  течение не более 30 (календарных) дней со дня получения настоящего предписания уплатить штраф в размере " + sum10 + " руб. (" + pred_num + ").путем перечисления  на текущий счет страховой медицинской организации: ";
@@ -514,6 +507,7 @@ namespace ActsExpertise
 								Directory.CreateDirectory(path);
 							}
 							string fileName = Environment.CurrentDirectory + "\\" + path + "\\Предписание по " + comp + "(" + Name[j].Replace("\"", "") + ")" + Convert.ToString(i) + ".xls";
+							ex.DisplayAlerts = false;
 							wb.SaveAs(fileName, Microsoft.Office.Interop.Excel.XlFileFormat.xlWorkbookNormal); //сохранение книги Предписания
 							ex.Quit();
 						}
