@@ -133,7 +133,7 @@ namespace ActsExpertise
                         dbCommand = db.CreateCommand();
                         dbCommand.CommandTimeout = 60;
 
-                        dbCommand.CommandText = String.Format(@"select count(d.ID) from DownloadedActs d
+                        dbCommand.CommandText = String.Format(@"select count(distinct d.ID) from DownloadedActs d
                                                         inner join SanctionsDownloadedActs e on e.DownloadedActsID=d.ID
                                                         where ActReportsDate>='{0}' and ActReportsDate<='{1}'{2}{3}{4}{5}{6}{7}
                                                        ", ds, de, q0, q6, q1, q4, q2, q5);
@@ -326,7 +326,7 @@ namespace ActsExpertise
             }
             if (age1 != -1 || age2 != -1)
             {
-                q10 = "and year(ActReportsDate)-year(dr)>=" + Convert.ToString(age1) + " and year(ActReportsDate)-year(dr)<=" + Convert.ToString(age2);
+                q10 = (age1 != -1 ? " and year(ActReportsDate)-year(dr)>=" + Convert.ToString(age1) : "") + (age2 != -1 ? " and year(ActReportsDate)-year(dr)<=" + Convert.ToString(age2) : "");
             }
 
             
@@ -364,7 +364,7 @@ namespace ActsExpertise
                     for (int i = 0; i < count; i++)
                     {
                         dbCommand.CommandTimeout = 120;
-                        dbCommand.CommandText = String.Format(@"select ActNumber Num_Act,DateStarts Date_Act,expT.Text expT,r.Text reason,m.Name,mT.Text mT,evr.Speciality,evr.FullName,sum(exps.c) expsCount,0 sum,sum(exps.s_sum)ssum,sum(s_penalty)ss_penalty,Month(ActReportsDate),Year(ActReportsDate),a.id,OwnerId,MedOrgCode,yearend,SanctionId,MTypeId,a.month mm
+                        dbCommand.CommandText = String.Format(@"select ActNumber Num_Act,DateStarts Date_Act,expT.Text expT,r.Text reason,m.Name,mT.Text mT,evr.Speciality,evr.FullName,sum(exps.c) expsCount,0 sum,sum(exps.s_sum)ssum,sum(s_penalty)ss_penalty,Month(ActReportsDate),Year(ActReportsDate),a.id,OwnerId,MedOrgCode,yearend,max(SanctionId)SanctionId,MTypeId,a.month mm
                                                         from Acts a 
                                                         join MO m on m.Code=a.MedOrgCode
                                                         join Experts eVr on evr.ExpertId=a.ExpertId
@@ -375,8 +375,8 @@ namespace ActsExpertise
 		                                                        from Expertises exs join Sanctions sc on exs.SanctionId=sc.Id join sank s on s.ID_AKT=exs.ActId and s.IDCASE=exs.ForeignId {9} {10}
 		                                                        group by ActId,SanctionId,Code,Kod) exps on a.Id=exps.ActId	
                                                         where ActReportsDate>='{0}' and ActReportsDate<='{1}'{2}{3}{7}{5}{6}{8} and a.Id={4}
-                                                        group by ActNumber ,DateStarts,m.Name,expT.Text,mT.Text,r.Text,Month,Year,evr.FullName,evr.Speciality,a.id,OwnerId,ActReportsDate,MedOrgCode,yearend,SanctionId,MTypeId,a.month
-                                                        order by ActNumber ,DateStarts", ds, de, q00, q6, ids[i], q01, q2, q4, q5, q9, q12);
+                                                        group by ActNumber ,DateStarts,m.Name,expT.Text,mT.Text,r.Text,Month,Year,evr.FullName,evr.Speciality,a.id,OwnerId,ActReportsDate,MedOrgCode,yearend,MTypeId,a.month
+                                                        order by ActNumber ,DateStarts", ds, de, q00, q6, ids[i], q01, q2, q4, q5, q9, q9 != "" ? q11 : q12);
                         dbReader = dbCommand.ExecuteReader();
                         int j = 0;
                         while (dbReader.Read())
