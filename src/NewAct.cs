@@ -177,7 +177,7 @@ namespace ActsExpertise
                             "\r\n                                SELECT IDCASE,max(s_sum)ms,min(S_CODE)mincode" +
                             "\r\n                                    FROM sank join Sanctions on sank.S_OSN=Sanctions.Kod" +
                             "\r\n                                    where DATE_REPORT >=@dateS and DATE_REPORT<=@dateE and MCOD=@mcod and type=@nca and (@dateExp>=DSsank and (@dateExp<=DEsank or DEsank is null)) and ID_AKT is null and S_IST=@s_ist and USL_OK=@usl_ok and S_TIP=@s_tip and PARAM_GROUP=@paramgroup" +
-                            "\r\n                                    group by IDCASE) as qqq ";
+                            "\r\n                                    group by IDCASE,Code,Id,YEAR(DATE_REPORT)) as qqq ";
                         }
                         selCmdMek.CommandTimeout = 120;
 
@@ -206,7 +206,7 @@ namespace ActsExpertise
                         else
                         {
                             // Grouping also by Code, Id and year can return more than one row per
-                            // IDCASE, which may be more rows than the count query counted.
+                            // IDCASE; the count query above groups the same way.
                             selCmdMek.CommandText = "\r\n                        SELECT qqq.IDCASE,Code,Id,Y yearRep" +
                             "\r\n                            from(" +
                             "\r\n                                SELECT IDCASE,max(s_sum)ms,min(S_CODE)mincode,Code,Id,YEAR(DATE_REPORT)y" +
@@ -430,6 +430,7 @@ namespace ActsExpertise
                             catch (Exception e_full)
                             {
                                 MessageBox.Show(e_full.Message);
+                                return;
                             }
                         }
 
@@ -455,7 +456,7 @@ namespace ActsExpertise
                             Month = (short)(w.comboBox3.SelectedIndex + 1),
                             Year = (short)lpu.DateV.Year,
                             MonthEnd = (short)(w.MonthEnd.SelectedIndex + 1),
-                            YearEnd = (short)lpu.DateV.Year,
+                            YearEnd = (short)lpu.DateV.YearEnd,
 
 
                             MedOrg = lpu.MO,
@@ -701,6 +702,7 @@ namespace ActsExpertise
                                 catch (Exception e_sluch)
                                 {
                                     MessageBox.Show(e_sluch.Message);
+                                    return;
                                 }
                             }
 
