@@ -25,6 +25,12 @@ namespace ActsExpertise
 
         private void SaveBtnClick(object sender, RoutedEventArgs e)
         {
+            int codeValue;
+            if (!int.TryParse(code.Text, out codeValue))
+            {
+                MessageBox.Show("Упс");
+                return;
+            }
             using (var DW = new DbWorker(ActsDb.Current))
             {
                 var cmd = DW.CreateCommand();
@@ -33,7 +39,7 @@ namespace ActsExpertise
                 // A missing row gives 0 here, because Convert.ToInt32 turns a null result into 0.
                 // So a code of 0 is always treated as a new group.
                 int res = cmd.ExecuteScalar() is DBNull ? 0 : Convert.ToInt32(cmd.ExecuteScalar());
-                if (res == Convert.ToInt32(code.Text) || res == 0)
+                if (res == codeValue || res == 0)
                 {
                     // The same command is reused, so @id from the lookup stays bound for the
                     // insert or update below, and only @name is added.
