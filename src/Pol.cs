@@ -90,9 +90,9 @@ from stattalon inner join report on stattalon.id_report=report.id_report
             rdr.Read();
             // Column order differs from field order: index 2 is MOD_YCH+SUM_FSS and index 3 is
             // OK_FIN.
-            act.rfptpsum = Convert.ToDecimal(rdr.GetValue(1));
-            act.rfpfinsum = Convert.ToDecimal(rdr.GetValue(3));
-            act.rfpffomssum = Convert.ToDecimal(rdr.GetValue(2));
+            act.rfptpsum = rdr.IsDBNull(1) ? 0m : Convert.ToDecimal(rdr.GetValue(1));
+            act.rfpfinsum = rdr.IsDBNull(3) ? 0m : Convert.ToDecimal(rdr.GetValue(3));
+            act.rfpffomssum = rdr.IsDBNull(2) ? 0m : Convert.ToDecimal(rdr.GetValue(2));
             act.rfptfomssum = Convert.ToDecimal(rdr.GetValue(4));
             act.evCount = rdr.GetInt32(0);
             rdr.Close();
