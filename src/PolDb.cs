@@ -263,20 +263,16 @@ namespace ActsExpertise
 
                                 string query_s = "";
                                 // With no MCOD, every expertise gets a placeholder Event. Its
-                                // dates come from the period bounds, and its Id comes from the
-                                // first matching sank row. Single throws if the query yields no
-                                // row.
+                                // dates come from the period bounds, and its Id is the
+                                // expertise's own case Id.
                                 if (mcod == 0)
                                 {
 
                                     query_s =
-                                            @"SELECT TOP 1 'PolicyNumber','DocNumber',DATE_REPORT StartDate,@date_2 EndDate,sum(S_SUM) fp_tp,'Diag',@date_1 RepStartDate,IDCASE Id
-                                    FROM sank
-                                    where YEAR(DATE_REPORT)=2015
-                                    group by DATE_REPORT ,IDCASE";
+                                            @"SELECT 'PolicyNumber','DocNumber',@date_1 StartDate,@date_2 EndDate,0.0 fp_tp,'Diag',@date_1 RepStartDate,@idcase Id";
                                     foreach (Expertise expertise in act.Expertises)
                                     {
-                                        expertise.Event = work.Connection.Query<Event>(query_s, new { date_1 = sT, date_2 = dLE }).Single();
+                                        expertise.Event = work.Connection.Query<Event>(query_s, new { date_1 = sT, date_2 = dLE, idcase = expertise.ForeignId }).Single();
                                     }
                                 }
                                 else
@@ -362,12 +358,13 @@ namespace ActsExpertise
                                         cmd.Parameters["@ds"].Size = 30;
                                         cmd.Parameters["@usl_ok"].Direction = ParameterDirection.Output;
                                         cmd.Parameters["@usl_ok"].Size = 50;
+                                        fp_tp = 0; PolicyNumber = ""; DocNumber = ""; DfStart = default(DateTime); DfEnd = default(DateTime); diag = ""; usl_k = "";
                                         dreader = cmd.ExecuteReader();
                                         while (dreader.Read())
                                         {
                                             // A NULL sum becomes 0. If the procedure returns no
-                                            // row, the locals keep the values left by the previous
-                                            // case.
+                                            // row, the locals keep the cleared values set just
+                                            // before.
                                             fp_tp = dreader[0] is DBNull ? 0m : Convert.ToDecimal(dreader[0]);
                                             PolicyNumber = Convert.ToString(dreader[1]);
                                             DocNumber = Convert.ToString(dreader[2]);
@@ -472,11 +469,12 @@ namespace ActsExpertise
                                         cmd2.Parameters["@ds"].Size = 30;
                                         cmd2.Parameters["@usl_ok"].Direction = ParameterDirection.Output;
                                         cmd2.Parameters["@usl_ok"].Size = 50;
+                                        fp_tp = 0; PolicyNumber = ""; DocNumber = ""; DfStart = default(DateTime); DfEnd = default(DateTime); diag = ""; usl_k = "";
                                         dreader = cmd2.ExecuteReader();
                                         while (dreader.Read())
                                         {
                                             // A NULL sum becomes 0. If no row is returned, the
-                                            // values left by the previous case remain.
+                                            // cleared values set just before remain.
                                             fp_tp = dreader[0] is DBNull ? 0m : Convert.ToDecimal(dreader[0]);
                                             PolicyNumber = Convert.ToString(dreader[1]);
                                             DocNumber = Convert.ToString(dreader[2]);
@@ -548,8 +546,8 @@ namespace ActsExpertise
                                     }
                                 }
                                 // With no MCOD, only the first expertise has its numbers and sum
-                                // cleared. ElementAt(0) throws if the act has no expertises.
-                                if (mcod == 0)
+                                // cleared. Nothing is cleared if the act has no expertises.
+                                if (mcod == 0 && act.Expertises.Count > 0)
                                 {
                                     act.Expertises.ElementAt(0).Event.DocNumber = "";
                                     act.Expertises.ElementAt(0).Event.PolicyNumber = "";
