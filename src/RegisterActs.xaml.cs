@@ -178,9 +178,9 @@ namespace ActsExpertise
 
         private void lbSuggestion_1_KeyDown(object sender, KeyEventArgs e)
         {
-            if (e.Key == Key.Enter)
+            if (e.Key == Key.Enter && lbSuggestion_1.SelectedItem != null)
             {
-                // Throws when Enter is pressed with no item selected.
+                // Acts only when an item is selected.
                 tbDiag.Text = (lbSuggestion_1.SelectedItem as Tuple<string,string>).Item1;
                 lbSuggestion_1.Visibility = Visibility.Hidden;
                 Keyboard.Focus(tbDiag);
@@ -190,6 +190,7 @@ namespace ActsExpertise
 
         private void lbSuggestion_1_MouseDoubleClick(object sender, MouseButtonEventArgs e)
         {
+            if (lbSuggestion_1.SelectedItem == null) return;
             tbDiag.Text = (lbSuggestion_1.SelectedItem as Tuple<string,string>).Item1;
             tbDiag.Focus();
             lbSuggestion_1.Visibility = Visibility.Hidden;
@@ -232,7 +233,7 @@ namespace ActsExpertise
 
         private void lbSuggestion_2_KeyDown(object sender, KeyEventArgs e)
         {
-            if (e.Key == Key.Enter)
+            if (e.Key == Key.Enter && lbSuggestion_2.SelectedItem != null)
             {
                 tbDiag_Copy.Text = (lbSuggestion_2.SelectedItem as Tuple<string,string>).Item1;
                 lbSuggestion_2.Visibility = Visibility.Hidden;
@@ -243,6 +244,7 @@ namespace ActsExpertise
 
         private void lbSuggestion_2_MouseDoubleClick(object sender, MouseButtonEventArgs e)
         {
+            if (lbSuggestion_2.SelectedItem == null) return;
             tbDiag_Copy.Text = (lbSuggestion_2.SelectedItem as Tuple<string,string>).Item1;
             tbDiag_Copy.Focus();
             lbSuggestion_2.Visibility = Visibility.Hidden;
