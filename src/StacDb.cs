@@ -253,13 +253,13 @@ namespace ActsExpertise
                                     }
                                 }
                                 // This transaction is committed at once, so the command is built
-                                // with a finished transaction and the loop opens a new one when
+                                // without a transaction and the loop opens a new one when
                                 // needed.
                                 tran = (FbTransaction)fbWorker.Connection.BeginTransaction();
                                 tran.Commit();
 
                                 connect = (FbConnection)fbWorker.Connection;
-                                fbCommand = new FbCommand("get_info_sluch", connect, tran);
+                                fbCommand = new FbCommand("get_info_sluch", connect);
                                 fbCommand.CommandType = CommandType.StoredProcedure;
 
                                 fbCommand.Parameters.Add("@idcase", FbDbType.Integer);
@@ -279,7 +279,7 @@ namespace ActsExpertise
                                     tranNext.Commit();
 
                                     connectNext = (FbConnection)fbWorkerNext.Connection;
-                                    нextfbWorkerCommand = new FbCommand("get_info_sluch", connectNext, tranNext);
+                                    нextfbWorkerCommand = new FbCommand("get_info_sluch", connectNext);
                                     нextfbWorkerCommand.CommandType = CommandType.StoredProcedure;
 
                                     нextfbWorkerCommand.Parameters.Add("@idcase", FbDbType.Integer);
@@ -318,6 +318,7 @@ namespace ActsExpertise
                                         fbCommand.Parameters["@usl_ok"].Direction = ParameterDirection.Output;
                                         fbCommand.Parameters["@usl_ok"].Size = 50;
 
+                                        fp_tp = 0; polis = ""; dogovor = ""; diag = ""; profile = ""; startDate = new DateTime(); endDate = new DateTime();
                                         reader = fbCommand.ExecuteReader();
 
                                         while (reader.Read())
@@ -344,6 +345,7 @@ namespace ActsExpertise
                                         if (fbCommand.Transaction != null)
                                         {
                                             fbCommand.Transaction.Commit();
+                                            fbCommand.Transaction = null;
                                         }
                                         // Sanction type 2 is used for care type 4, type 1 for all
                                         // others.
@@ -420,6 +422,7 @@ namespace ActsExpertise
                                         нextfbWorkerCommand.Parameters["@usl_ok"].Direction = ParameterDirection.Output;
                                         нextfbWorkerCommand.Parameters["@usl_ok"].Size = 50;
 
+                                        fp_tp = 0; polis = ""; dogovor = ""; diag = ""; profile = ""; startDate = new DateTime(); endDate = new DateTime();
                                         reader = нextfbWorkerCommand.ExecuteReader();
 
                                         while (reader.Read())
@@ -434,11 +437,10 @@ namespace ActsExpertise
                                             }
                                             else
                                             {
-                                                // Unlike the start-year branch, NULL dates here are
-                                                // not checked and Convert.ToDateTime is applied
-                                                // directly.
-                                                startDate = Convert.ToDateTime(reader[3]);
-                                                endDate = Convert.ToDateTime(reader[4]);
+                                                // As in the start-year branch, a NULL date becomes
+                                                // DateTime.MinValue.
+                                                startDate = reader[3] == DBNull.Value ? Convert.ToDateTime(null) : Convert.ToDateTime(reader[3]);
+                                                endDate = reader[4] == DBNull.Value ? Convert.ToDateTime(null) : Convert.ToDateTime(reader[4]);
                                             }
                                             diag = Convert.ToString(reader[5]);
                                             profile = Convert.ToString(reader[6]);
@@ -447,6 +449,7 @@ namespace ActsExpertise
                                         if (нextfbWorkerCommand.Transaction != null)
                                         {
                                             нextfbWorkerCommand.Transaction.Commit();
+                                            нextfbWorkerCommand.Transaction = null;
                                         }
                                         int by_sanction = 1;
                                         if (act.MTypeId == 4)
@@ -496,9 +499,9 @@ namespace ActsExpertise
                                     }
                                 }
                                 // Without a parent code the first expertise's document, policy and
-                                // amount are cleared after the loop; this throws if the act has no
-                                // expertises.
-                                if (MCOD_parent == 0)
+                                // amount are cleared after the loop; nothing is cleared if the act
+                                // has no expertises.
+                                if (MCOD_parent == 0 && act.Expertises.Count > 0)
                                 {
                                     act.Expertises.ElementAt(0).Event.DocNumber = "";
                                     act.Expertises.ElementAt(0).Event.PolicyNumber = "";
