@@ -76,9 +76,9 @@ namespace ActsExpertise
             bool? result = new MOediting(false) { DataContext = nmo }.ShowDialog();
             if (result == true)
             {
-                // Keyed by the code entered in the dialog. Dictionary.Add throws if another
-                // organization already has that code.
-                mos.Add(nmo.Code, nmo);
+                // Keyed by the code entered in the dialog. For a code that already exists the
+                // dialog updated that organization, so its entry is replaced.
+                mos[nmo.Code] = nmo;
                 // Setting DialogResult closes this window as well, so only one item can be added
                 // per opening.
                 this.DialogResult = true;
@@ -96,14 +96,15 @@ namespace ActsExpertise
             bool? result = new DoctorEditing() { DataContext = ndoctor }.ShowDialog();
             if (result == true)
             {
-                // Add throws on a duplicate ExpertId.
-                doctors.Add(ndoctor.ExpertId, ndoctor);
+                // An existing ExpertId was updated by the dialog, so its entry is replaced.
+                doctors[ndoctor.ExpertId] = ndoctor;
                 this.DialogResult = true;
             }
         }
 
         /// <summary>
-        /// The new economist is stored under its ID. A duplicate ID makes Add throw.
+        /// The new economist is stored under its ID. An existing ID was updated by the dialog, so
+        /// its entry is replaced.
         /// </summary>
         private void Add4Button_Click(object sender, RoutedEventArgs e)
         {
@@ -112,13 +113,14 @@ namespace ActsExpertise
             bool? result = new EconomistEditing() { DataContext = neconomist }.ShowDialog();
             if (result == true)
             {
-                economists.Add(neconomist.ID, neconomist);
+                economists[neconomist.ID] = neconomist;
                 this.DialogResult = true;
             }
         }
 
         /// <summary>
-        /// The new director is stored under its ID. A duplicate ID makes Add throw.
+        /// The new director is stored under its ID. An existing ID was updated by the dialog, so
+        /// its entry is replaced.
         /// </summary>
         private void Add5Button_Click(object sender, RoutedEventArgs e)
         {
@@ -127,13 +129,14 @@ namespace ActsExpertise
             bool? result = new DirectorEditing() { DataContext = ndirector }.ShowDialog();
             if (result == true)
             {
-                directors.Add(ndirector.ID, ndirector);
+                directors[ndirector.ID] = ndirector;
                 this.DialogResult = true;
             }
         }
 
         /// <summary>
-        /// The new parameter group is stored under its ID. A duplicate ID makes Add throw.
+        /// The new parameter group is stored under its ID. An existing ID was updated by the
+        /// dialog, so its entry is replaced.
         /// </summary>
         private void Add6Button_Click(object sender, RoutedEventArgs e)
         {
@@ -142,7 +145,7 @@ namespace ActsExpertise
             bool? result = new ParamGroupEditing() { DataContext = npg }.ShowDialog();
             if (result == true)
             {
-                paramGroups.Add(npg.ID, npg);
+                paramGroups[npg.ID] = npg;
                 this.DialogResult = true;
             }
         }
