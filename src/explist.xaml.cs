@@ -1,6 +1,7 @@
 using System;
 using System.Collections.ObjectModel;
 using System.Data.Common;
+using System.Globalization;
 using System.Windows;
 using System.Windows.Input;
 using Excel = Microsoft.Office.Interop.Excel;
@@ -171,9 +172,9 @@ namespace ActsExpertise
                 // The range runs from the first day of the start month to the last day of the end
                 // month. For example, 2/2024 to 3/2024 gives "01-2-2024" through "31-3-2024".
                 // Parsing the text uses the current culture.
-                DateTime dateStart = Convert.ToDateTime("01-" + Month + "-" + Year);
+                string dateStart = Convert.ToDateTime("01-" + Month + "-" + Year).ToString("yyyyMMdd", CultureInfo.InvariantCulture);
                 string lastDay = Convert.ToString(Utils.getLastDayOfMonth(YearEnd, MonthEnd));
-                DateTime dateEnd = Convert.ToDateTime(lastDay + "-" + MonthEnd + "-" + YearEnd);
+                string dateEnd = Convert.ToDateTime(lastDay + "-" + MonthEnd + "-" + YearEnd).ToString("yyyyMMdd", CultureInfo.InvariantCulture);
 
                 using (DbFramework.DbWorker worker = new DbFramework.DbWorker(ActsDb.Current))
                 {
