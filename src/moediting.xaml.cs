@@ -47,7 +47,8 @@ namespace ActsExpertise
                         // CommandText changes, so they are cleared before each new statement.
                         command.Parameters.Clear();
                         command.CommandText = "select (Max(pos2)+1) maxPos2  from mo";
-                        int nextPos = Convert.ToInt32(command.ExecuteScalar());
+                        object maxPos2 = command.ExecuteScalar();
+                        int nextPos = maxPos2 is DBNull ? 1 : Convert.ToInt32(maxPos2);
                         command.CommandText = "Insert into MO (Code,ShortName,Name,GlVrach,Address,OGRN,EditingDate,pos2) values (@code,@shortName,@name,@glVrach,@address,@ogrn,@editingDate,@pos2)";
                         AddParameter(command, "@code", code.Text);
                         AddParameter(command, "@shortName", moshname.Text);
