@@ -35,6 +35,12 @@ namespace ActsExpertise
         {
             using (DbWorker worker = new DbWorker(ActsDb.Current))
             {
+                int codeValue;
+                if (!int.TryParse(code.Text, out codeValue))
+                {
+                    MessageBox.Show("Упс");
+                    return;
+                }
                 DbCommand com = worker.CreateCommand();
                 com.CommandText = "select ID from Directors where ID=@id";
                 AddParameter(com, "@id", code.Text);
@@ -42,9 +48,8 @@ namespace ActsExpertise
                 // as a real code: an existing row with ID 0 is inserted again rather than updated.
                 int rez = com.ExecuteScalar() is DBNull ? 0 : Convert.ToInt32(com.ExecuteScalar());
                 // Any returned ID equals the typed code, so this only fails to match in the
-                // unexpected case. A non-numeric code throws FormatException here, after the
-                // lookup has run.
-                if (rez == Convert.ToInt32(code.Text) || rez == 0)
+                // unexpected case. A non-numeric code was rejected before the lookup.
+                if (rez == codeValue || rez == 0)
                 {
                     // The command object is reused, so the lookup parameter is cleared before the
                     // write's own parameters are bound.
