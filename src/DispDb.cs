@@ -183,17 +183,14 @@ namespace ActsExpertise
                             string sql = "";
                             if (MedOrgCode == 0)
                             {
-                                // With no sank rows, this takes one row only to create an Event
-                                // with an Id. The text columns come back as literal names, and the
-                                // real values are filled in from get_info_sluch below. Single
-                                // throws if the query returns no row.
-                                sql = @"SELECT TOP 1 'PolicyNumber','DocNumber',DATE_REPORT StartDate,@EndDate EndDate,sum(S_SUM) fp_tp,'Diag',@StartDate RepStartDate,IDCASE Id
-                                    FROM sank
-                                    where YEAR(DATE_REPORT)=2015
-                                    group by DATE_REPORT ,IDCASE";
+                                // With no sank rows, each expertise gets an Event with its own
+                                // case Id and the act's period. The text columns come back as
+                                // literal names, and the real values are filled in from
+                                // get_info_sluch below.
+                                sql = @"SELECT 'PolicyNumber','DocNumber',@StartDate StartDate,@EndDate EndDate,0.0 fp_tp,'Diag',@StartDate RepStartDate,@ForeignId Id";
                                 foreach (var exp in act.Expertises)
                                 {
-                                    exp.Event = worker.Connection.Query<Event>(sql, new { StartDate, EndDate }).Single();
+                                    exp.Event = worker.Connection.Query<Event>(sql, new { StartDate, EndDate, exp.ForeignId }).Single();
                                 }
                             }
                             else
@@ -253,9 +250,10 @@ namespace ActsExpertise
 
                                 reader2 = oFBCommand46.ExecuteReader();
                                 // Columns are read by position: 0 sum, 1 policy, 2 history number,
-                                // 3 start, 4 end, 5 diagnosis, 6 care type. If no row comes back,
-                                // the values from the previous expertise are reused, because these
-                                // variables live outside the loop.
+                                // 3 start, 4 end, 5 diagnosis, 6 care type. These variables live
+                                // outside the loop, so they are cleared first and stay empty if no
+                                // row comes back.
+                                fp_tp = 0; PolicyNumber = ""; DocNumber = ""; StartDateReport = new DateTime(); EndDateReport = new DateTime(); Diag = ""; Usl_ok = "";
                                 while (reader2.Read())
                                 {
                                     fp_tp = (reader2[0] is DBNull) ? 0 : Convert.ToDecimal(reader2[0]);
@@ -335,9 +333,9 @@ namespace ActsExpertise
                                 }
 
                             }
-                            // In the fallback path the first expertise is blanked. ElementAt(0)
-                            // throws if the act has no expertises.
-                            if (MedOrgCode == 0)
+                            // In the fallback path the first expertise is blanked, if the act has
+                            // any.
+                            if (MedOrgCode == 0 && act.Expertises.Count > 0)
                             {
                                 act.Expertises.ElementAt(0).Event.DocNumber = "";
                                 act.Expertises.ElementAt(0).Event.PolicyNumber = "";
