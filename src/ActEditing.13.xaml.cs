@@ -323,7 +323,7 @@ namespace ActsExpertise
                 wordfindstr27.Execute(ref FindText27, ref missing27, ref missing27, ref missing27, ref missing27, ref missing27, ref missing27, ref missing27, ref missing27, ref replacementText27, ref missing27, ref missing27, ref missing27, ref missing27, ref missing27);
                 Microsoft.Office.Interop.Word.Find wordfindstr28 = section.Range.Find;
                 object FindText28 = "[37]";
-                object replacementText28 = purp4;
+                object replacementText28 = WriteAllButLastPiece(section, "[37]", purp4);
                 object missing28 = System.Type.Missing;
                 wordfindstr28.Execute(ref FindText28, ref missing28, ref missing28, ref missing28, ref missing28, ref missing28, ref missing28, ref missing28, ref missing28, ref replacementText28, ref missing28, ref missing28, ref missing28, ref missing28, ref missing28);
                 Microsoft.Office.Interop.Word.Find wordfindstr29 = section.Range.Find;
@@ -377,7 +377,7 @@ namespace ActsExpertise
                 wordfindstr40.Execute(ref FindText40, ref missing40, ref missing40, ref missing40, ref missing40, ref missing40, ref missing40, ref missing40, ref missing40, ref replacementText40, ref missing40, ref missing40, ref missing40, ref missing40, ref missing40);
                 Microsoft.Office.Interop.Word.Find wordfindstr41 = section.Range.Find;
                 object FindText41 = "[29]";
-                object replacementText41 = purp2;
+                object replacementText41 = WriteAllButLastPiece(section, "[29]", purp2);
                 object missing41 = System.Type.Missing;
                 wordfindstr41.Execute(ref FindText41, ref missing41, ref missing41, ref missing41, ref missing41, ref missing41, ref missing41, ref missing41, ref missing41, ref replacementText41, ref missing41, ref missing41, ref missing41, ref missing41, ref missing41);
                 Microsoft.Office.Interop.Word.Find wordfindstr32 = section.Range.Find;
@@ -417,7 +417,7 @@ namespace ActsExpertise
                 wordfindstr47.Execute(ref FindText47, ref missing47, ref missing47, ref missing47, ref missing47, ref missing47, ref missing47, ref missing47, ref missing47, ref replacementText47, ref missing47, ref missing47, ref missing47, ref missing47, ref missing47);
                 Microsoft.Office.Interop.Word.Find wordfindstr48 = section.Range.Find;
                 object FindText48 = "[36]";
-                object replacementText48 = reco8;
+                object replacementText48 = WriteAllButLastPiece(section, "[36]", reco8);
                 object missing48 = System.Type.Missing;
                 wordfindstr48.Execute(ref FindText48, ref missing48, ref missing48, ref missing48, ref missing48, ref missing48, ref missing48, ref missing48, ref missing48, ref replacementText48, ref missing48, ref missing48, ref missing48, ref missing48, ref missing48);
                 Microsoft.Office.Interop.Word.Find wordfindstr34 = section.Range.Find;

@@ -71,7 +71,8 @@ namespace ActsExpertise
                 // empty.
                 if (act.Conclusion != null)
                 {
-                    // Only c8 is unbounded, so only [35] can receive more than 255 characters.
+                    // Only c8 is unbounded, so only [35] can receive more than 255 characters; it
+                    // is then written in steps.
                     if (act.Conclusion.Length > 1785)
                     {
                         c1 = act.Conclusion.Substring(0, 255);
@@ -241,7 +242,7 @@ namespace ActsExpertise
                     ref oMissing, ref oMissing, ref oMissing, ref oMissing);
                 Microsoft.Office.Interop.Word.Find wordFind14 = wordSection.Range.Find;
                 findText = "[35]";
-                replaceWithText = c8;
+                replaceWithText = WriteAllButLastPiece(wordSection, "[35]", c8);
                 wordFind14.Execute(ref findText, ref oMissing, ref oMissing, ref oMissing, ref oMissing,
                     ref oMissing, ref oMissing, ref oMissing, ref oMissing, ref replaceWithText, ref oMissing,
                     ref oMissing, ref oMissing, ref oMissing, ref oMissing);

@@ -738,7 +738,7 @@ namespace ActsExpertise
 
                 object findText22 = "[30]";
 
-                object replaceText22 = асос;
+                object replaceText22 = WriteAllButLastPiece(oSection_сводный, "[30]", асос);
                 wdFind22.Execute(ref findText22, missingObj_сводный,
                                missingObj_сводный, missingObj_сводный, ref missingObj_сводный,
                                        ref missingObj_сводный, ref missingObj_сводный,
@@ -1136,7 +1136,7 @@ namespace ActsExpertise
 
                 object findText44 = "[46]";
 
-                object replaceText44 = acom;
+                object replaceText44 = WriteAllButLastPiece(oSection_сводный, "[46]", acom);
                 wdFind44.Execute(ref findText44, missingObj_сводный,
                                missingObj_сводный, missingObj_сводный, ref missingObj_сводный,
                                        ref missingObj_сводный, ref missingObj_сводный,
