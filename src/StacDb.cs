@@ -169,7 +169,7 @@ namespace ActsExpertise
 
                             FbCommand fbCommand = (FbCommand)fbWorker.CreateCommand();
                             FbCommand cmdNext = (FbCommand)fbWorker.CreateCommand();
-                            FbCommand нextfbWorkerCommand = (FbCommand)fbWorkerNext.CreateCommand();
+                            FbCommand nextFbWorkerCommand = (FbCommand)fbWorkerNext.CreateCommand();
                             FbTransaction tran = (FbTransaction)fbWorker.Connection.BeginTransaction();
                             FbConnection connect = (FbConnection)fbWorker.Connection;
                             FbTransaction tranNext = (FbTransaction)fbWorkerNext.Connection.BeginTransaction();
@@ -279,18 +279,18 @@ namespace ActsExpertise
                                     tranNext.Commit();
 
                                     connectNext = (FbConnection)fbWorkerNext.Connection;
-                                    нextfbWorkerCommand = new FbCommand("get_info_sluch", connectNext);
-                                    нextfbWorkerCommand.CommandType = CommandType.StoredProcedure;
+                                    nextFbWorkerCommand = new FbCommand("get_info_sluch", connectNext);
+                                    nextFbWorkerCommand.CommandType = CommandType.StoredProcedure;
 
-                                    нextfbWorkerCommand.Parameters.Add("@idcase", FbDbType.Integer);
-                                    нextfbWorkerCommand.Parameters.Add("@sumv", FbDbType.Decimal);
-                                    нextfbWorkerCommand.Parameters.Add("@polis", FbDbType.VarChar);
-                                    нextfbWorkerCommand.Parameters.Add("@nHistory", FbDbType.VarChar);
-                                    нextfbWorkerCommand.Parameters.Add("@date_1", FbDbType.Date);
-                                    нextfbWorkerCommand.Parameters.Add("@date_2", FbDbType.Date);
-                                    нextfbWorkerCommand.Parameters.Add("@dr", FbDbType.Date);
-                                    нextfbWorkerCommand.Parameters.Add("@ds", FbDbType.VarChar);
-                                    нextfbWorkerCommand.Parameters.Add("@usl_ok", FbDbType.VarChar);
+                                    nextFbWorkerCommand.Parameters.Add("@idcase", FbDbType.Integer);
+                                    nextFbWorkerCommand.Parameters.Add("@sumv", FbDbType.Decimal);
+                                    nextFbWorkerCommand.Parameters.Add("@polis", FbDbType.VarChar);
+                                    nextFbWorkerCommand.Parameters.Add("@nHistory", FbDbType.VarChar);
+                                    nextFbWorkerCommand.Parameters.Add("@date_1", FbDbType.Date);
+                                    nextFbWorkerCommand.Parameters.Add("@date_2", FbDbType.Date);
+                                    nextFbWorkerCommand.Parameters.Add("@dr", FbDbType.Date);
+                                    nextFbWorkerCommand.Parameters.Add("@ds", FbDbType.VarChar);
+                                    nextFbWorkerCommand.Parameters.Add("@usl_ok", FbDbType.VarChar);
                                 }
 
                                 for (int j = 0; j < act.Expertises.Count; j++)
@@ -404,26 +404,26 @@ namespace ActsExpertise
                                     else
                                     {
 
-                                        if (нextfbWorkerCommand.Transaction == null)
+                                        if (nextFbWorkerCommand.Transaction == null)
                                         {
-                                            нextfbWorkerCommand.Transaction = (FbTransaction)fbWorkerNext.Connection.BeginTransaction();
+                                            nextFbWorkerCommand.Transaction = (FbTransaction)fbWorkerNext.Connection.BeginTransaction();
                                         }
-                                        нextfbWorkerCommand.Parameters["@idcase"].Value = act.Expertises.ElementAt(j).Event.Id;     // Входной параметр Id
-                                        нextfbWorkerCommand.Parameters["@sumv"].Direction = ParameterDirection.Output;
-                                        нextfbWorkerCommand.Parameters["@polis"].Direction = ParameterDirection.Output;
-                                        нextfbWorkerCommand.Parameters["@polis"].Size = 30;
-                                        нextfbWorkerCommand.Parameters["@nHistory"].Direction = ParameterDirection.Output;
-                                        нextfbWorkerCommand.Parameters["@nHistory"].Size = 50;
-                                        нextfbWorkerCommand.Parameters["@date_1"].Direction = ParameterDirection.Output;
-                                        нextfbWorkerCommand.Parameters["@date_2"].Direction = ParameterDirection.Output;
-                                        нextfbWorkerCommand.Parameters["@dr"].Direction = ParameterDirection.Output;
-                                        нextfbWorkerCommand.Parameters["@ds"].Direction = ParameterDirection.Output;
-                                        нextfbWorkerCommand.Parameters["@ds"].Size = 30;
-                                        нextfbWorkerCommand.Parameters["@usl_ok"].Direction = ParameterDirection.Output;
-                                        нextfbWorkerCommand.Parameters["@usl_ok"].Size = 50;
+                                        nextFbWorkerCommand.Parameters["@idcase"].Value = act.Expertises.ElementAt(j).Event.Id;     // Входной параметр Id
+                                        nextFbWorkerCommand.Parameters["@sumv"].Direction = ParameterDirection.Output;
+                                        nextFbWorkerCommand.Parameters["@polis"].Direction = ParameterDirection.Output;
+                                        nextFbWorkerCommand.Parameters["@polis"].Size = 30;
+                                        nextFbWorkerCommand.Parameters["@nHistory"].Direction = ParameterDirection.Output;
+                                        nextFbWorkerCommand.Parameters["@nHistory"].Size = 50;
+                                        nextFbWorkerCommand.Parameters["@date_1"].Direction = ParameterDirection.Output;
+                                        nextFbWorkerCommand.Parameters["@date_2"].Direction = ParameterDirection.Output;
+                                        nextFbWorkerCommand.Parameters["@dr"].Direction = ParameterDirection.Output;
+                                        nextFbWorkerCommand.Parameters["@ds"].Direction = ParameterDirection.Output;
+                                        nextFbWorkerCommand.Parameters["@ds"].Size = 30;
+                                        nextFbWorkerCommand.Parameters["@usl_ok"].Direction = ParameterDirection.Output;
+                                        nextFbWorkerCommand.Parameters["@usl_ok"].Size = 50;
 
                                         fp_tp = 0; polis = ""; dogovor = ""; diag = ""; profile = ""; startDate = new DateTime(); endDate = new DateTime();
-                                        reader = нextfbWorkerCommand.ExecuteReader();
+                                        reader = nextFbWorkerCommand.ExecuteReader();
 
                                         while (reader.Read())
                                         {
@@ -446,10 +446,10 @@ namespace ActsExpertise
                                             profile = Convert.ToString(reader[6]);
                                         }
                                         reader.Close();
-                                        if (нextfbWorkerCommand.Transaction != null)
+                                        if (nextFbWorkerCommand.Transaction != null)
                                         {
-                                            нextfbWorkerCommand.Transaction.Commit();
-                                            нextfbWorkerCommand.Transaction = null;
+                                            nextFbWorkerCommand.Transaction.Commit();
+                                            nextFbWorkerCommand.Transaction = null;
                                         }
                                         int by_sanction = 1;
                                         if (act.MTypeId == 4)
