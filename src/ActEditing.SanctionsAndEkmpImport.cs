@@ -113,7 +113,7 @@ namespace ActsExpertise
                         // C21 holds the sanction code. An empty cell looks up code 0 instead.
                         if ((bool)(!(Rec.Text == "")))
                         {
-                            AddParameter(cmd, "@kod", (int)System.Convert.ToInt32(Rec.Text));
+                            AddParameter(cmd, "@kod", System.Convert.ToInt32(Rec.Text));
                             cmd.CommandText = string.Format(@"select *
                             from Sanctions
                             where Kod=@kod and DSsank<=@dateStart and (DEsank>=@dateEnd or DEsank is null)");

@@ -53,12 +53,12 @@ namespace ActsExpertise
                                 name = name.Trim();
                                 // The expert id comes from column 2. Text that is not an integer
                                 // throws, which lands in the catch and stops the whole import.
-                                int id = Convert.ToInt32((Convert.ToString(ObjWorkSheet.Cells[i, 2].Text)).ToString());
+                                int id = Convert.ToInt32(Convert.ToString(ObjWorkSheet.Cells[i, 2].Text));
                                 // Column 18 supplies EditingDate and column 12 supplies EndDate.
                                 // An unparsable date also aborts the import.
-                                DateTime edate = Convert.ToDateTime((Convert.ToString(ObjWorkSheet.Cells[i, 18].Text)).ToString());
-                                DateTime ed = Convert.ToDateTime((Convert.ToString(ObjWorkSheet.Cells[i, 12].Text)).ToString());
-                                int specCode = Convert.ToInt32((Convert.ToString(ObjWorkSheet.Cells[i, 11].Text)).ToString());
+                                DateTime edate = Convert.ToDateTime(Convert.ToString(ObjWorkSheet.Cells[i, 18].Text));
+                                DateTime ed = Convert.ToDateTime(Convert.ToString(ObjWorkSheet.Cells[i, 12].Text));
+                                int specCode = Convert.ToInt32(Convert.ToString(ObjWorkSheet.Cells[i, 11].Text));
                                 string spec = "";
                                 worker2.CommandText = string.Format("select name from SpecVr where code=" + specCode);
                                 var r = worker2.ExecuteReader();

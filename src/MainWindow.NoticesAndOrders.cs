@@ -137,7 +137,6 @@ namespace ActsExpertise
 						int kol1 = 0;
 						while (reader.Read()) //кол-во записей по МО за определенный месяц и год(умма не используется)
 						{
-							decimal S = Convert.ToDecimal(reader[1]);
 							kol1 = Convert.ToInt32(reader[0]);
 							t++;
 						}
@@ -388,7 +387,6 @@ namespace ActsExpertise
 						int kol1 = 0;
 						while (reader.Read()) //кол-во записей по МО за определенный месяц и год(сумма не используется)
 						{
-							decimal S = reader[1] == DBNull.Value ? 0 : Convert.ToDecimal(reader[1]);
 							kol1 = Convert.ToInt32(reader[0]);
 							t++;
 						}

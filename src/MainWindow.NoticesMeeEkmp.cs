@@ -130,7 +130,6 @@ namespace ActsExpertise
                         int count = 0;
                         while (rd.Read())
                         {
-                            Decimal sum_act = rd[1] == DBNull.Value ? 0 : Convert.ToDecimal(rd[1]);
                             count = Convert.ToInt32(rd[0]);
                             i++;
                         }

@@ -127,7 +127,6 @@ namespace ActsExpertise
                         int count_act = 0;
                         while (reader.Read())
                         {
-                            if (!(reader[1] is DBNull)) Convert.ToDecimal(reader[1]);
                             count_act = Convert.ToInt32(reader[0]);
                             i++;
                         }
