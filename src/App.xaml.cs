@@ -93,40 +93,40 @@ namespace ActsExpertise
         {
 			// With no spreadsheet in the working directory, the import does nothing. The file name
 			// is fixed, so the parameter is not used for the path.
-			if (!File.Exists(Environment.CurrentDirectory.ToString()+"/EKMPFull.xls"))
+			if (!File.Exists(Environment.CurrentDirectory+"/EKMPFull.xls"))
 					return;
             using (var _Db = new DbWorker(sank.Current))
             {
                 var oXL = new Excel.Application();
                 var cmd = _Db.CreateCommand();
-				var workbook	=	oXL.Workbooks.Open(Environment.CurrentDirectory.ToString()+"/EKMPFull.xls");
+				var workbook	=	oXL.Workbooks.Open(Environment.CurrentDirectory+"/EKMPFull.xls");
                 Excel.Worksheet _Wo = oXL.Worksheets[1];
-                string ss,sss,ssss,sssss,ssssss;
-                DateTime d;
+                string expertId,speciality,lastName,firstName,middleName;
+                DateTime editingDate;
                 // Row 1 is the header. Reading stops at the first row whose column 2 is empty.
                 for(int i=2;Convert.ToString(_Wo.Cells[i,2].Value2) != null;i++)
                 {
-                    ss = Convert.ToString(_Wo.Cells[i, 2].Value2);
-                    ssss = Convert.ToString(_Wo.Cells[i, 6].Value2);
-                    sssss = Convert.ToString(_Wo.Cells[i, 7].Value2);
-                    ssssss = Convert.ToString(_Wo.Cells[i, 8].Value2);
-                    sss = Convert.ToString(_Wo.Cells[i, 13].Value2);
-                    d = _Wo.Cells[i, 24].Value2 is double ? DateTime.FromOADate(_Wo.Cells[i, 24].Value2) : Convert.ToDateTime(Convert.ToString(_Wo.Cells[i, 24].Value2));
+                    expertId = Convert.ToString(_Wo.Cells[i, 2].Value2);
+                    lastName = Convert.ToString(_Wo.Cells[i, 6].Value2);
+                    firstName = Convert.ToString(_Wo.Cells[i, 7].Value2);
+                    middleName = Convert.ToString(_Wo.Cells[i, 8].Value2);
+                    speciality = Convert.ToString(_Wo.Cells[i, 13].Value2);
+                    editingDate = _Wo.Cells[i, 24].Value2 is double ? DateTime.FromOADate(_Wo.Cells[i, 24].Value2) : Convert.ToDateTime(Convert.ToString(_Wo.Cells[i, 24].Value2));
 
                     // ExecuteScalar gives null when no row matches, and Convert.ToInt32 turns that
                     // into 0.
-                    SetQuery(cmd, "select * from Experts where expertID=@p0 and speciality=@p1 and  fullname like @p2", ss, sss, ssss + " " + sssss + " " + ssssss);
+                    SetQuery(cmd, "select * from Experts where expertID=@p0 and speciality=@p1 and  fullname like @p2", expertId, speciality, lastName + " " + firstName + " " + middleName);
                     cmd.ExecuteNonQuery();
                     if (Convert.ToInt32(cmd.ExecuteScalar()) == 0)
                     {
-                        SetQuery(cmd, "select * from Experts where  fullname like @p0 and speciality=@p1", ssss + " " + sssss + " " + ssssss, sss);
+                        SetQuery(cmd, "select * from Experts where  fullname like @p0 and speciality=@p1", lastName + " " + firstName + " " + middleName, speciality);
                         cmd.ExecuteNonQuery();
                         if (Convert.ToInt32(cmd.ExecuteScalar()) == 0)
                         {
                            
-                            string nn =  ssss +" " + sssss+" " + ssssss;
+                            string fullName =  lastName +" " + firstName+" " + middleName;
 
-                            SetQuery(cmd, "select * from Experts where ExpertID=@p0", ss);
+                            SetQuery(cmd, "select * from Experts where ExpertID=@p0", expertId);
                             cmd.ExecuteNonQuery();
                             // When the id is already taken by another expert, the row is inserted
                             // under the id with "0" appended, while Spr_Id keeps the id from the
@@ -134,20 +134,20 @@ namespace ActsExpertise
                             if (Convert.ToInt32(cmd.ExecuteScalar()) == 0)
                             {
                                 SetQuery(cmd, @"insert into Experts (ExpertId,FullName,Speciality,EditingDate,FromTfoms,Spr_Id) 
-                                                            values (@p0,@p1,@p2,@p3,0,@p4)", ss, nn, sss, d, ss);
+                                                            values (@p0,@p1,@p2,@p3,0,@p4)", expertId, fullName, speciality, editingDate, expertId);
                                 cmd.ExecuteNonQuery();
                             }
                             else
                             {
                                 SetQuery(cmd, @"insert into Experts (ExpertId,FullName,Speciality,EditingDate,FromTfoms,Spr_Id) 
-                                                            values (@p0,@p1,@p2,@p3,0,@p4)", ss + "0", nn, sss, d, ss);
+                                                            values (@p0,@p1,@p2,@p3,0,@p4)", expertId + "0", fullName, speciality, editingDate, expertId);
                                 cmd.ExecuteNonQuery();
                             }
                             
                         }
                         else
                         {
-                            SetQuery(cmd, "update Experts set spr_id=@p0  where Speciality=@p1 and   fullname like @p2", ss, sss, ssss + " " + sssss + " " + ssssss);
+                            SetQuery(cmd, "update Experts set spr_id=@p0  where Speciality=@p1 and   fullname like @p2", expertId, speciality, lastName + " " + firstName + " " + middleName);
                             cmd.ExecuteNonQuery();
                         }
 
@@ -156,7 +156,7 @@ namespace ActsExpertise
                     }
                     else
                     {
-                        SetQuery(cmd, "update Experts set spr_id=@p0  where fullname like @p1 and speciality=@p2", ss, ssss + " " + sssss + " " + ssssss, sss);
+                        SetQuery(cmd, "update Experts set spr_id=@p0  where fullname like @p1 and speciality=@p2", expertId, lastName + " " + firstName + " " + middleName, speciality);
                         cmd.ExecuteNonQuery();
                     }
                     
@@ -167,7 +167,7 @@ namespace ActsExpertise
 			try{
 			// Deleting the spreadsheet stops it from being imported again. If the file is locked,
 			// the error is ignored and the import repeats on the next call.
-			File.Delete(Environment.CurrentDirectory.ToString()+"/EKMPFull.xls");
+			File.Delete(Environment.CurrentDirectory+"/EKMPFull.xls");
 			}catch(Exception err)	{	}
 		Thread.Sleep(50);	
         }
