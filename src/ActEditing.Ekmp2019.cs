@@ -43,22 +43,22 @@ namespace ActsExpertise
                 // Every piece starts empty, so a placeholder whose piece was never filled is still
                 // replaced with an empty string and not left as bracket text.
                 string concl1 = "", concl2 = "", concl3 = "", concl4 = "", concl5 = "", concl6 = "", concl7 = "", concl8 = "",
-                    recom1 = "", recom2 = "", recom3 = "", recom4 = "", recom5 = "", recom6 = "", recom7 = "", recom8 = "", annul_podp = "";
+                    recom1 = "", recom2 = "", recom3 = "", recom4 = "", recom5 = "", recom6 = "", recom7 = "", recom8 = "", purpose2 = "";
 
                 // A null PurposeExp leaves both pieces empty.
-                string point1exp = "";
+                string purpose1 = "";
                 if (act.PurposeExp != null)
                 {
                     // The first 255 characters go to "[47]" and all the rest goes to "[48]" as a
                     // single piece. For a 300-character text that is 255 characters and then 45.
                     if (act.PurposeExp.Length > 255)
                     {
-                        point1exp = act.PurposeExp.Substring(0, 255);
-                        annul_podp = act.PurposeExp.Substring(255);
+                        purpose1 = act.PurposeExp.Substring(0, 255);
+                        purpose2 = act.PurposeExp.Substring(255);
                     }
                     else
                     {
-                        point1exp = act.PurposeExp;
+                        purpose1 = act.PurposeExp;
                     }
                 }
 
@@ -926,7 +926,7 @@ ref wrap, ref missing, ref Val_7_repl, ref missing, ref missing, ref missing, re
                 matchCase = missing;
                 // "[47]" and "[48]" together hold PurposeExp. The second holds everything after
                 // the first 255 characters.
-                replaceWith = point1exp;
+                replaceWith = purpose1;
                 findText = missing;
                 find_9.Execute(ref Val_7_find, ref matchCase, ref matchWholeWord, ref matchWildCards, ref matchSoundsLike, ref matchAllWordForms, ref forward,
 ref wrap, ref missing, ref replaceWith, ref missing, ref missing, ref missing, ref missing, ref missing);
@@ -941,7 +941,7 @@ ref wrap, ref missing, ref replaceWith, ref missing, ref missing, ref missing, r
                 forward = missing;
                 wrap = missing;
                 // "[48]" is empty unless PurposeExp is longer than 255 characters.
-                Val_7_repl = WriteAllButLastPiece(worddocSelection, "[48]", annul_podp);
+                Val_7_repl = WriteAllButLastPiece(worddocSelection, "[48]", purpose2);
                 replaceWith = missing;
                 find_17.Execute(ref findText, ref matchCase, ref matchWholeWord, ref matchWildCards, ref matchSoundsLike, ref matchAllWordForms, ref forward,
 ref wrap, ref missing, ref Val_7_repl, ref missing, ref missing, ref missing, ref missing, ref missing);

@@ -47,16 +47,16 @@ namespace ActsExpertise
                     }
                 } while (retry);
 
-                var purp1 = "";
-                var purp2 = "";
+                var concl7 = "";
+                var concl8 = "";
                 var concl1 = "";
                 var concl2 = "";
                 var concl3 = "";
                 var concl4 = "";
                 var concl5 = "";
                 var concl6 = "";
-                var purp3 = "";
-                var purp4 = "";
+                var purpose1 = "";
+                var purpose2 = "";
                 if (act.PurposeExp != null)
                 {
                     // Word's Find replacement text cannot exceed 255 characters, so the purpose is
@@ -64,10 +64,10 @@ namespace ActsExpertise
                     // [37]. A null purpose leaves both empty.
                     if (act.PurposeExp.Length > 255)
                     {
-                        purp3 = act.PurposeExp.Substring(0, 255);
-                        purp4 = act.PurposeExp.Substring(255);
+                        purpose1 = act.PurposeExp.Substring(0, 255);
+                        purpose2 = act.PurposeExp.Substring(255);
                     }
-                    else purp3 = act.PurposeExp;
+                    else purpose1 = act.PurposeExp;
                 }
                 if (act.Conclusion != null)
                 {
@@ -84,11 +84,11 @@ namespace ActsExpertise
                         concl4 = act.Conclusion.Substring(765, 255);
                         concl5 = act.Conclusion.Substring(1020, 255);
                         concl6 = act.Conclusion.Substring(1275, 255);
-                        // The seventh and eighth conclusion chunks reuse purp1 and purp2, which
+                        // The seventh and eighth conclusion chunks, concl7 and concl8,
                         // fill placeholders [28] and [29]. The 1785 threshold, which is 7 × 255,
                         // must stay in step with the number of placeholders in the template.
-                        purp1 = act.Conclusion.Substring(1530, 255);
-                        purp2 = act.Conclusion.Substring(1785);
+                        concl7 = act.Conclusion.Substring(1530, 255);
+                        concl8 = act.Conclusion.Substring(1785);
                     }
                     else if (act.Conclusion.Length > 1530)
                     {
@@ -98,7 +98,7 @@ namespace ActsExpertise
                         concl4 = act.Conclusion.Substring(765, 255);
                         concl5 = act.Conclusion.Substring(1020, 255);
                         concl6 = act.Conclusion.Substring(1275, 255);
-                        purp1 = act.Conclusion.Substring(1530);
+                        concl7 = act.Conclusion.Substring(1530);
                     }
                     else if (act.Conclusion.Length > 1275)
                     {
@@ -318,12 +318,12 @@ namespace ActsExpertise
                 wordfindstr26.Execute(ref FindText26, ref missing26, ref missing26, ref missing26, ref missing26, ref missing26, ref missing26, ref missing26, ref missing26, ref replacementText26, ref missing26, ref missing26, ref missing26, ref missing26, ref missing26);
                 Microsoft.Office.Interop.Word.Find wordfindstr27 = section.Range.Find;
                 object FindText27 = "[16]";
-                object replacementText27 = purp3;
+                object replacementText27 = purpose1;
                 object missing27 = System.Type.Missing;
                 wordfindstr27.Execute(ref FindText27, ref missing27, ref missing27, ref missing27, ref missing27, ref missing27, ref missing27, ref missing27, ref missing27, ref replacementText27, ref missing27, ref missing27, ref missing27, ref missing27, ref missing27);
                 Microsoft.Office.Interop.Word.Find wordfindstr28 = section.Range.Find;
                 object FindText28 = "[37]";
-                object replacementText28 = WriteAllButLastPiece(section, "[37]", purp4);
+                object replacementText28 = WriteAllButLastPiece(section, "[37]", purpose2);
                 object missing28 = System.Type.Missing;
                 wordfindstr28.Execute(ref FindText28, ref missing28, ref missing28, ref missing28, ref missing28, ref missing28, ref missing28, ref missing28, ref missing28, ref replacementText28, ref missing28, ref missing28, ref missing28, ref missing28, ref missing28);
                 Microsoft.Office.Interop.Word.Find wordfindstr29 = section.Range.Find;
@@ -372,12 +372,12 @@ namespace ActsExpertise
                 wordfindstr39.Execute(ref FindText39, ref missing39, ref missing39, ref missing39, ref missing39, ref missing39, ref missing39, ref missing39, ref missing39, ref replacementText39, ref missing39, ref missing39, ref missing39, ref missing39, ref missing39);
                 Microsoft.Office.Interop.Word.Find wordfindstr40 = section.Range.Find;
                 object FindText40 = "[28]";
-                object replacementText40 = purp1;
+                object replacementText40 = concl7;
                 object missing40 = System.Type.Missing;
                 wordfindstr40.Execute(ref FindText40, ref missing40, ref missing40, ref missing40, ref missing40, ref missing40, ref missing40, ref missing40, ref missing40, ref replacementText40, ref missing40, ref missing40, ref missing40, ref missing40, ref missing40);
                 Microsoft.Office.Interop.Word.Find wordfindstr41 = section.Range.Find;
                 object FindText41 = "[29]";
-                object replacementText41 = WriteAllButLastPiece(section, "[29]", purp2);
+                object replacementText41 = WriteAllButLastPiece(section, "[29]", concl8);
                 object missing41 = System.Type.Missing;
                 wordfindstr41.Execute(ref FindText41, ref missing41, ref missing41, ref missing41, ref missing41, ref missing41, ref missing41, ref missing41, ref missing41, ref replacementText41, ref missing41, ref missing41, ref missing41, ref missing41, ref missing41);
                 Microsoft.Office.Interop.Word.Find wordfindstr32 = section.Range.Find;

@@ -52,23 +52,23 @@ namespace ActsExpertise
                 string concl1 = "";
                 string concl2 = "";
 
-                string conclusion9 = "";
-                string conclusion10 = "";
+                string purpose1 = "";
+                string purpose2 = "";
 
                 if (act.PurposeExp != null)
                 {
                     // Word's Find limits ReplaceWith to 255 characters, which is why long texts
                     // are cut into 255-character pieces spread over consecutive template tags. A
                     // purpose of 300 characters gives 255 characters for [47] and 45 for [48]. A
-                    // text of exactly 255 characters stays whole in conclusion9.
+                    // text of exactly 255 characters stays whole in purpose1.
                     if (act.PurposeExp.Length > 255)
                     {
-                        conclusion9 = act.PurposeExp.Substring(0, 255);
-                        conclusion10 = act.PurposeExp.Substring(255);
+                        purpose1 = act.PurposeExp.Substring(0, 255);
+                        purpose2 = act.PurposeExp.Substring(255);
                     }
                     else
                     {
-                        conclusion9 = act.PurposeExp;
+                        purpose1 = act.PurposeExp;
                     }
                 }
                 // The recommendation goes into up to eight pieces, rec1 to rec8. The threshold
@@ -497,13 +497,13 @@ namespace ActsExpertise
                     find = section.Range.Find;
                     find.Execute("[47]", Type.Missing, Type.Missing,
                         Type.Missing, Type.Missing, Type.Missing, Type.Missing,
-                        Type.Missing, Type.Missing, conclusion9, Type.Missing,
+                        Type.Missing, Type.Missing, purpose1, Type.Missing,
                         Type.Missing, Type.Missing, Type.Missing, Type.Missing);
 
                     find = section.Range.Find;
                     find.Execute("[48]", Type.Missing, Type.Missing,
                         Type.Missing, Type.Missing, Type.Missing, Type.Missing,
-                        Type.Missing, Type.Missing, WriteAllButLastPiece(section, "[48]", conclusion10), Type.Missing,
+                        Type.Missing, Type.Missing, WriteAllButLastPiece(section, "[48]", purpose2), Type.Missing,
                         Type.Missing, Type.Missing, Type.Missing, Type.Missing);
 
                     find = section.Range.Find;

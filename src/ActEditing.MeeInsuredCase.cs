@@ -53,10 +53,10 @@ namespace ActsExpertise
                 string conclusion22 = "";
                 string conclusion23 = "";
                 string conclusion24 = "";
-                string zakl = "";
-                string oldz = "";
-                string nacz = "";
-                string oldnacz = "";
+                string mainDiag1 = "";
+                string mainDiag2 = "";
+                string extraDiag1 = "";
+                string extraDiag2 = "";
                 if (exp != null && exp.OsnDiag != null)
                 {
                     // The main diagnosis is cut at 253 rather than 255 because placeholder [34]
@@ -64,12 +64,12 @@ namespace ActsExpertise
                     // 253 characters goes into [35].
                     if (exp.OsnDiag.Length > 253)
                     {
-                        zakl = exp.OsnDiag.Substring(0, 253);
-                        oldz = exp.OsnDiag.Substring(253);
+                        mainDiag1 = exp.OsnDiag.Substring(0, 253);
+                        mainDiag2 = exp.OsnDiag.Substring(253);
                     }
                     else
                     {
-                        zakl = exp.OsnDiag;
+                        mainDiag1 = exp.OsnDiag;
                     }
                 } 
 
@@ -79,29 +79,29 @@ namespace ActsExpertise
                     // overflow goes into [36].
                     if (exp.DopDiag.Length > 255)
                     {
-                        nacz = exp.DopDiag.Substring(0, 255);
-                        oldnacz = exp.DopDiag.Substring(255);
+                        extraDiag1 = exp.DopDiag.Substring(0, 255);
+                        extraDiag2 = exp.DopDiag.Substring(255);
                     }
                     else
                     {
-                        nacz = exp.DopDiag;
+                        extraDiag1 = exp.DopDiag;
                     }
                 }
 
-                string mzgron = "";
-                string moldgron = "";
+                string purpose1 = "";
+                string purpose2 = "";
                 if (act.PurposeExp != null)
                 {
                     // The expertise purpose is split the same way: the first 255 characters go
                     // into [17] and the rest into [37].
                     if (act.PurposeExp.Length > 255)
                     {
-                        mzgron = act.PurposeExp.Substring(0, 255);
-                        moldgron = act.PurposeExp.Substring(255);
+                        purpose1 = act.PurposeExp.Substring(0, 255);
+                        purpose2 = act.PurposeExp.Substring(255);
                     }
                     else
                     {
-                        mzgron = act.PurposeExp;
+                        purpose1 = act.PurposeExp;
                     }
                 }
 
@@ -576,13 +576,13 @@ namespace ActsExpertise
                     object findText34 = "[34]";
                     // The ", " separator is added only when the text has more than one character.
                     // An empty or one-character diagnosis is inserted as it is.
-                    object replaceWith34 = zakl.Length > 1 ? ", " + zakl : zakl;
+                    object replaceWith34 = mainDiag1.Length > 1 ? ", " + mainDiag1 : mainDiag1;
                     findObject11.Execute(ref findText34, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref replaceWith34, ref missing, ref missing, ref missing, ref missing, ref missing);
 
 
                     Microsoft.Office.Interop.Word.Find findObject12 = doc.Sections[1].Range.Find;
                     object findText35 = "[35]";
-                    object replaceWith35 = WriteAllButLastPiece(doc.Sections[1], "[35]", oldz);
+                    object replaceWith35 = WriteAllButLastPiece(doc.Sections[1], "[35]", mainDiag2);
                     findObject12.Execute(ref findText35, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref replaceWith35, ref missing, ref missing, ref missing, ref missing, ref missing);
 
 
@@ -621,25 +621,25 @@ namespace ActsExpertise
 
                     Microsoft.Office.Interop.Word.Find findObject18 = doc.Sections[1].Range.Find;
                     object findText21 = "[21]";
-                    object replaceWith21 = nacz;
+                    object replaceWith21 = extraDiag1;
                     findObject18.Execute(ref findText21, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref replaceWith21, ref missing, ref missing, ref missing, ref missing, ref missing);
 
 
                     Microsoft.Office.Interop.Word.Find findObject19 = doc.Sections[1].Range.Find;
                     object findText36 = "[36]";
-                    object replaceWith36 = WriteAllButLastPiece(doc.Sections[1], "[36]", oldnacz);
+                    object replaceWith36 = WriteAllButLastPiece(doc.Sections[1], "[36]", extraDiag2);
                     findObject19.Execute(ref findText36, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref replaceWith36, ref missing, ref missing, ref missing, ref missing, ref missing);
                 }
 
                 Microsoft.Office.Interop.Word.Find findObject20 = doc.Sections[1].Range.Find;
                 object findText17 = "[17]";
-                object replaceWith17 = mzgron;
+                object replaceWith17 = purpose1;
                 findObject20.Execute(ref findText17, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref replaceWith17, ref missing, ref missing, ref missing, ref missing, ref missing);
 
 
                 Microsoft.Office.Interop.Word.Find findObject21 = doc.Sections[1].Range.Find;
                 object findText37 = "[37]";
-                object replaceWith37 = WriteAllButLastPiece(doc.Sections[1], "[37]", moldgron);
+                object replaceWith37 = WriteAllButLastPiece(doc.Sections[1], "[37]", purpose2);
                 findObject21.Execute(ref findText37, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref replaceWith37, ref missing, ref missing, ref missing, ref missing, ref missing);
 
 

@@ -55,27 +55,27 @@ namespace ActsExpertise
                 String conc22 = "";
                 String conc23 = "";
                 String conc24 = "";
-                String conc28 = "";
-                String conc29 = "";
+                String purpose1 = "";
+                String purpose2 = "";
 
-                String conctp40 = "";
-                String conctpr = "";
+                String extraDiag1 = "";
+                String extraDiag2 = "";
 
                 // Word's Find.Execute accepts a replacement text of at most 255 characters. Longer
                 // texts are therefore split into 255-character pieces, each going to its own
                 // placeholder in the template. For example, an additional diagnosis of 300
-                // characters puts characters 0–254 in conctp40 and the remaining 45 in conctpr. A
-                // null or short value leaves conctpr empty, so its placeholder is cleared.
+                // characters puts characters 0–254 in extraDiag1 and the remaining 45 in extraDiag2. A
+                // null or short value leaves extraDiag2 empty, so its placeholder is cleared.
                 if (exp.DopDiag != null)
                 {
                     if (exp.DopDiag.Length > 255)
                     {
-                        conctp40 = exp.DopDiag.Substring(0, 255);
-                        conctpr = exp.DopDiag.Substring(255);
+                        extraDiag1 = exp.DopDiag.Substring(0, 255);
+                        extraDiag2 = exp.DopDiag.Substring(255);
                     }
                     else
                     {
-                        conctp40 = exp.DopDiag;
+                        extraDiag1 = exp.DopDiag;
                     }
                 }
 
@@ -86,12 +86,12 @@ namespace ActsExpertise
                 {
                     if (act.PurposeExp.Length > 255)
                     {
-                        conc28 = act.PurposeExp.Substring(0, 255);
-                        conc29 = act.PurposeExp.Substring(255);
+                        purpose1 = act.PurposeExp.Substring(0, 255);
+                        purpose2 = act.PurposeExp.Substring(255);
                     }
                     else
                     {
-                        conc28 = act.PurposeExp;
+                        purpose1 = act.PurposeExp;
                     }
                 }
 
@@ -500,8 +500,8 @@ namespace ActsExpertise
                 sec.Range.Find.Execute(FindText: "[1]", ReplaceWith: act.DateStarts.ToString("«dd» MMMM yyyyг"));
                 // ExpTypeId 0 is written as "плановая"; every other value is written as "целевая".
                 sec.Range.Find.Execute(FindText: "[2]", ReplaceWith: (act.ExpTypeId == 0) ? "плановая" : "целевая");
-                sec.Range.Find.Execute(FindText: "[3]", ReplaceWith: conc28);
-                sec.Range.Find.Execute(FindText: "[4]", ReplaceWith: WriteAllButLastPiece(sec, "[4]", conc29));
+                sec.Range.Find.Execute(FindText: "[3]", ReplaceWith: purpose1);
+                sec.Range.Find.Execute(FindText: "[4]", ReplaceWith: WriteAllButLastPiece(sec, "[4]", purpose2));
                 sec.Range.Find.Execute(FindText: "[5]", ReplaceWith: act.Expert.FullName);
                 sec.Range.Find.Execute(FindText: "[6]", ReplaceWith: act.OwnerName);
                 sec.Range.Find.Execute(FindText: "[7]", ReplaceWith: act.MedOrg.Name);
@@ -680,8 +680,8 @@ namespace ActsExpertise
                 // These fields do not depend on the care type and are filled after the database
                 // block, so a failing lookup above skips them.
                 sec.Range.Find.Execute(FindText: "[16]", ReplaceWith: exp.Event.Diag);
-                sec.Range.Find.Execute(FindText: "[17]", ReplaceWith: conctp40);
-                sec.Range.Find.Execute(FindText: "[18]", ReplaceWith: WriteAllButLastPiece(sec, "[18]", conctpr));
+                sec.Range.Find.Execute(FindText: "[17]", ReplaceWith: extraDiag1);
+                sec.Range.Find.Execute(FindText: "[18]", ReplaceWith: WriteAllButLastPiece(sec, "[18]", extraDiag2));
                 sec.Range.Find.Execute(FindText: "[19]", ReplaceWith: string.Format("с {0} по {1}", exp.Event.StartDate.ToString("«dd» MMMM yyyyг."), exp.Event.EndDate.ToString("«dd» MMMM yyyyг.")));
                 sec.Range.Find.Execute(FindText: "[20]", ReplaceWith: exp.Event.fp_tp);
                 // Adding 1 counts both the first and last day of the period. For example, 1 to 10

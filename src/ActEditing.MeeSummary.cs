@@ -72,27 +72,27 @@ namespace ActsExpertise
                 string stroka21 = "";
                 string stroka22 = "";
 
-                // ассэ gets the first 255 characters of PurposeExp for [16] and асос gets
+                // purpose1 gets the first 255 characters of PurposeExp for [16] and purpose2 gets
                 // everything after them for [30]. Example: 300 characters split into 255 and 45.
-                string ассэ = "";string асос = "";
-                string acom = "";
+                string purpose1 = "";string purpose2 = "";
+                string stroka23 = "";
 
                 // With no purpose text, both [16] and [30] are replaced with empty text.
                 if (act.PurposeExp != null)
                 {
-                    // Strict test: a purpose of exactly 255 characters stays whole in ассэ and
-                    // асос remains empty.
+                    // Strict test: a purpose of exactly 255 characters stays whole in purpose1 and
+                    // purpose2 remains empty.
                     if (act.PurposeExp.Length > 255)
                     {
-                        ассэ = act.PurposeExp.Substring(0, 255);
-                        асос = act.PurposeExp.Substring(255);
+                        purpose1 = act.PurposeExp.Substring(0, 255);
+                        purpose2 = act.PurposeExp.Substring(255);
                     }
-                    else { ассэ = act.PurposeExp; }
+                    else { purpose1 = act.PurposeExp; }
                 }
                 if (act.Conclusion != null)
                 {
                     // 5865 is 23 × 255, the combined capacity of stroka0–stroka22. Only text
-                    // longer than that leaves a tail, and the tail goes to acom for placeholder
+                    // longer than that leaves a tail, and the tail goes to stroka23 for placeholder
                     // [46]. Each following branch lowers the threshold by one 255 step and fills
                     // one piece fewer.
                     if (act.Conclusion.Length > 5865)
@@ -120,7 +120,7 @@ namespace ActsExpertise
                         stroka20 = act.Conclusion.Substring(5100, 255);
                         stroka21 = act.Conclusion.Substring(5355, 255);
                         stroka22 = act.Conclusion.Substring(5610, 255);
-                        acom = act.Conclusion.Substring(5865);
+                        stroka23 = act.Conclusion.Substring(5865);
                     }
                     else if (act.Conclusion.Length > 5610)
                     {
@@ -724,7 +724,7 @@ namespace ActsExpertise
 
                 object findText15 = "[16]";
 
-                object replaceText15 = ассэ;
+                object replaceText15 = purpose1;
                 wdFind15.Execute(ref findText15, missingObj_сводный,
                                missingObj_сводный, missingObj_сводный, ref missingObj_сводный,
                                        ref missingObj_сводный, ref missingObj_сводный,
@@ -738,7 +738,7 @@ namespace ActsExpertise
 
                 object findText22 = "[30]";
 
-                object replaceText22 = WriteAllButLastPiece(oSection_сводный, "[30]", асос);
+                object replaceText22 = WriteAllButLastPiece(oSection_сводный, "[30]", purpose2);
                 wdFind22.Execute(ref findText22, missingObj_сводный,
                                missingObj_сводный, missingObj_сводный, ref missingObj_сводный,
                                        ref missingObj_сводный, ref missingObj_сводный,
@@ -1136,7 +1136,7 @@ namespace ActsExpertise
 
                 object findText44 = "[46]";
 
-                object replaceText44 = WriteAllButLastPiece(oSection_сводный, "[46]", acom);
+                object replaceText44 = WriteAllButLastPiece(oSection_сводный, "[46]", stroka23);
                 wdFind44.Execute(ref findText44, missingObj_сводный,
                                missingObj_сводный, missingObj_сводный, ref missingObj_сводный,
                                        ref missingObj_сводный, ref missingObj_сводный,
