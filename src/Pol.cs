@@ -17,7 +17,10 @@ namespace ActsExpertise
         static FbConnection con;
         static Pol()
         {
-            con = new FbConnection("data source=dbserver.example;initial catalog=dbserver.example:c:\\Data\\ExpPol2013\\EXPPOL_2013.FDB;user id=SYSDBA;password=PASSWORD;");
+            // The connection string, account included, is the "exppolconstr" setting of config.xml.
+            ConfigFile cf = new ConfigFile();
+            cf.Open("config.xml");
+            con = new FbConnection(cf["exppolconstr"]);
         }
         public static DbDataReader GetEvents(Act act)
         {
