@@ -102,6 +102,11 @@ namespace DbFramework
 				}
 			}
 
+			// The mapping is cached before the navigations are read, so a navigation cycle back to
+			// this type finds it instead of parsing the type again; the list fills in below.
+			var mapping = new TypeMapping(this, columnProperties, navigationProperies, tableName);
+			TableBindings[type] = mapping;
+
 			foreach (var pInfo in type.GetProperties())
 			{
 				var tmpAttr = pInfo.GetCustomAttributes(typeof (Navigation), true);
@@ -114,9 +119,8 @@ namespace DbFramework
 					var tcp = columnProperties.Single(a => a.Name == fkAttr.SourceColumn);
 					tcp.IsForeignKey = true;
 
-					// Recursion parses the target type first; a navigation cycle back to a type
-					// still being parsed recurses without end, since the type is cached only after
-					// its parse completes.
+					// Recursion parses the target type first; a type still being parsed is taken
+					// from the cache.
 					var targetMapping = ParseType(pInfo.PropertyType);
 
 					navigationProperies.Add(new NavigationProperty()
@@ -128,9 +132,6 @@ namespace DbFramework
 						});
 				}
 			}
-
-			var mapping = new TypeMapping(this, columnProperties, navigationProperies, tableName);
-			TableBindings[type] = mapping;
 
 			return mapping;
 		}
