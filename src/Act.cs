@@ -254,6 +254,18 @@ namespace ActsExpertise
             }
         }
 
+        /// <summary>
+        /// Adds up the first column over every row the command returns; a NULL counts as 0.
+        /// </summary>
+        private static decimal SumOfRows(DbCommand command)
+        {
+            decimal sum = 0;
+            using (var reader = command.ExecuteReader())
+                while (reader.Read())
+                    sum += reader.IsDBNull(0) ? 0 : Convert.ToDecimal(reader.GetValue(0));
+            return sum;
+        }
+
         public bool CheckSum()
         {
 
@@ -325,13 +337,14 @@ namespace ActsExpertise
                                                           (R.OPLAT = {3})
                                                     group by R.REPN, r.sum_sf,r.oplat
                                                     ", this.MedOrgCode, EndDate, TipStac, Oplat);
-                        // ExecuteScalar returns the first grouped row only. When no report
-                        // matches, it returns null, and Convert.ToDecimal turns that into 0.
-                        if (Convert.ToDecimal(Cm.ExecuteScalar()) != this.FullSumSank)
+                        // The rows are grouped by report, and a clinic may have several
+                        // reports in the period, so SumOfRows adds them all up. When no report
+                        // matches, the sum is 0.
+                        if (SumOfRows(Cm) != this.FullSumSank)
                         {
                             // The query runs a second time here only to show the database figure
                             // in the message.
-                            MessageBox.Show("Сумма МЭК в актах " + this.FullSumSank + " не равна сумме МЭК в стационаре " + Convert.ToDecimal(Cm.ExecuteScalar()));
+                            MessageBox.Show("Сумма МЭК в актах " + this.FullSumSank + " не равна сумме МЭК в стационаре " + SumOfRows(Cm));
                             return false;
                         }
                         else
@@ -350,9 +363,9 @@ namespace ActsExpertise
                                                               (L.MKOD = {0}) and
                                                               (R.MONTHINDEX = {1})
                                                         group by R.ID_REPORT, R.ID_FYSMANUAL  ", this.MedOrgCode, this.Month);
-                        if (Convert.ToDecimal(Cm.ExecuteScalar()) != this.FullSumSank)
+                        if (SumOfRows(Cm) != this.FullSumSank)
                         {
-                            MessageBox.Show("Сумма МЭК в актах " + this.FullSumSank + " не равна сумме МЭК в поликлиннике " + Convert.ToDecimal(Cm.ExecuteScalar()));
+                            MessageBox.Show("Сумма МЭК в актах " + this.FullSumSank + " не равна сумме МЭК в поликлиннике " + SumOfRows(Cm));
                             return false;
                         }
                         else
@@ -382,9 +395,9 @@ namespace ActsExpertise
                                                             group by R.ID_REP, R.DATE_2
                                                             order by R.ID_REP, R.DATE_2  
                                                             ", this.MedOrgCode, EndDate.ToString("d"));
-                        if (Convert.ToDecimal(Cm.ExecuteScalar()) != this.FullSumSank)
+                        if (SumOfRows(Cm) != this.FullSumSank)
                         {
-                            MessageBox.Show("Сумма МЭК в актах " + this.FullSumSank + " не равна сумме МЭК в ДД " + Convert.ToDecimal(Cm.ExecuteScalar()));
+                            MessageBox.Show("Сумма МЭК в актах " + this.FullSumSank + " не равна сумме МЭК в ДД " + SumOfRows(Cm));
                             return false;
                         }
                         else
@@ -402,9 +415,9 @@ namespace ActsExpertise
                                                               (r.Payer = 45) and
                                                               (r.Year = {2})
                                                         GROUP by r.id, r.Number", this.MedOrgCode, this.Month, this.Year);
-                        if (Convert.ToDecimal(Cm.ExecuteScalar()) != this.FullSumSank)
+                        if (SumOfRows(Cm) != this.FullSumSank)
                         {
-                            MessageBox.Show("Сумма МЭК в актах " + this.FullSumSank + " не равна сумме МЭК в скорой " + Convert.ToDecimal(Cm.ExecuteScalar()));
+                            MessageBox.Show("Сумма МЭК в актах " + this.FullSumSank + " не равна сумме МЭК в скорой " + SumOfRows(Cm));
                             return false;
                         }
                         else
