@@ -106,7 +106,8 @@ namespace ActsExpertise
                 var dbComm = adb.CreateCommand();
                 // Counts the sanction codes that the next query groups by. Both queries use the
                 // same filter and parameters, so kol gives the array size for the rows read below.
-                // The inner select keeps, per case, the largest sum and the lowest code.
+                // The inner select finds, per case, the largest sum; the outer one keeps the row
+                // with it, ties going to the lowest code.
                 dbComm.CommandText = @"select count(*)
                                                 from
                                                 (SELECT count(*)c
@@ -115,7 +116,7 @@ namespace ActsExpertise
                                                 FROM sank join Sanctions on sank.S_OSN=Sanctions.Kod
                                                 where YEAR(DATE_REPORT)=@year and MONTH(DATE_REPORT)=@month and MCOD=@mcod and USL_OK=@uslOk and type=@type and (@dateStartExp>=DSsank and (@dateStartExp<=DEsank or DEsank is null)) and (ID_AKT>0 or ID_AKT is null)
                                                 group by IDCASE) as qqq join sank on sank.IDCASE=qqq.IDCASE join Sanctions on sank.S_OSN=Sanctions.Kod
-                                                where S_SUM=ms and type=@type and S_CODE=mincode
+                                                where S_SUM=ms and type=@type and S_CODE=(select min(S_CODE) from sank s2 where s2.IDCASE=qqq.IDCASE and s2.S_SUM=ms)
                                                 group by Sanctions.Code)qwq
                                                 ";
                 // Null values are sent as DBNull, because ADO.NET rejects a plain null parameter
@@ -143,7 +144,7 @@ namespace ActsExpertise
                                                 FROM sank join Sanctions on sank.S_OSN=Sanctions.Kod
                                                 where YEAR(DATE_REPORT)=@year and MONTH(DATE_REPORT)=@month and MCOD=@mcod and USL_OK=@uslOk and type=@type and (@dateStartExp>=DSsank and (@dateStartExp<=DEsank or DEsank is null)) and (ID_AKT>0 or ID_AKT is null)
                                                 group by IDCASE) as qqq join sank on sank.IDCASE=qqq.IDCASE join Sanctions on sank.S_OSN=Sanctions.Kod
-                                                where S_SUM=ms and type=@type and S_CODE=mincode
+                                                where S_SUM=ms and type=@type and S_CODE=(select min(S_CODE) from sank s2 where s2.IDCASE=qqq.IDCASE and s2.S_SUM=ms)
                                                 group by Sanctions.Code";
                 var dr = dbComm.ExecuteReader();
                 // Both arrays are sized from the count query, so they match the number of codes

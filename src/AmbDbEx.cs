@@ -432,8 +432,9 @@ namespace ActsExpertise
                                     FROM sank join Sanctions on sank.S_OSN=Sanctions.Kod
                                     where DATE_REPORT >=@date_from and DATE_REPORT<=@date_to and MCOD=@mcod and type=@type and (@date_sank>=DSsank and (@date_sank<=DEsank or DEsank is null)) and ID_AKT=@id_akt and S_IST=@s_ist and USL_OK=@usl_ok and IDCASE=@idcase
                                     group by IDCASE) as qqq join sank on sank.IDCASE=qqq.IDCASE join Sanctions on sank.S_OSN=Sanctions.Kod
-                            where S_SUM=ms and type=@type and (@date_sank>=DSsank and (@date_sank<=DEsank or DEsank is null)) and S_CODE=mincode
-                            group by qqq.IDCASE,Sanctions.Code,Sanctions.Id";
+                            where S_SUM=ms and type=@type and (@date_sank>=DSsank and (@date_sank<=DEsank or DEsank is null))
+                            group by qqq.IDCASE,Sanctions.Code,Sanctions.Id
+                            order by min(S_CODE)";
                                 DbCommand cmdp = sankReader.CreateCommand();
                                 cmdp.CommandText = info2;
                                 AddParameter(cmdp, "@date_from", date_2);

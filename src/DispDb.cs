@@ -296,8 +296,9 @@ namespace ActsExpertise
                                     FROM sank join Sanctions on sank.S_OSN=Sanctions.Kod
                                     where DATE_REPORT >=@StartDate and DATE_REPORT<=@EndDate and MCOD=@MedOrgCode and type=@SankType and (@DateEndExp>=DSsank and (@DateEndExp<=DEsank or DEsank is null)) and ID_AKT=@Id and S_IST=@SIst and USL_OK=@MTypeId and IDCASE=@EventId
                                     group by IDCASE) as qqq join sank on sank.IDCASE=qqq.IDCASE join Sanctions on sank.S_OSN=Sanctions.Kod
-                            where S_SUM=ms and type=@SankType and (@DateEndExp>=DSsank and (@DateEndExp<=DEsank or DEsank is null)) and S_CODE=mincode
-                            group by qqq.IDCASE,Sanctions.Code,Sanctions.Id";
+                            where S_SUM=ms and type=@SankType and (@DateEndExp>=DSsank and (@DateEndExp<=DEsank or DEsank is null))
+                            group by qqq.IDCASE,Sanctions.Code,Sanctions.Id
+                            order by min(S_CODE)";
                                 AddParameter(commandSank, "@StartDate", StartDate);
                                 AddParameter(commandSank, "@EndDate", EndDate);
                                 AddParameter(commandSank, "@MedOrgCode", act.MedOrgCode);

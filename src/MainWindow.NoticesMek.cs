@@ -118,7 +118,7 @@ namespace ActsExpertise
 																					FROM sank join Sanctions on sank.S_OSN=Sanctions.Kod
                                                                                     where MONTH(DATE_REPORT)={0} and YEAR(DATE_REPORT)={1} and MCOD={2} and type=1 and ('{3}'>=DSsank and ('{4}'<=DEsank or DEsank is null)) and S_IST=1 and S_TIP=1
 	                                                                                  group by IDCASE,usl_ok) as qqq join sank on sank.IDCASE=qqq.IDCASE join Sanctions on sank.S_OSN=Sanctions.Kod
-                                                                                  where S_SUM=ms and type=1 and ('{3}'>=DSsank and ('{4}'<=DEsank or DEsank is null)) and S_TIP=1  and S_CODE=mincode
+                                                                                  where S_SUM=ms and type=1 and ('{3}'>=DSsank and ('{4}'<=DEsank or DEsank is null)) and S_TIP=1  and S_CODE=(select min(S_CODE) from sank s2 where s2.IDCASE=qqq.IDCASE and s2.S_SUM=ms and s2.S_TIP=1)
 											group by qqq.IDCASE,Sanctions.Code,Sanctions.Id,ID_AKT,DATE_REPORT,MCOD,ms)as s on a.Id=s.ID_AKT
 								where MONTH(DATE_REPORT)={0} and YEAR(DATE_REPORT)={1} and MCOD={2} 
                                 group by ActNumber,ReportNumber,DateStarts,MCOD,MTypeId) eee", month, year, mcod[t], DateStart, DateEnd);
@@ -149,7 +149,7 @@ namespace ActsExpertise
 																					FROM sank join Sanctions on sank.S_OSN=Sanctions.Kod
                                                                                     where MONTH(DATE_REPORT)={0} and YEAR(DATE_REPORT)={1} and MCOD={2} and type=1 and ('{3}'>=DSsank and ('{4}'<=DEsank or DEsank is null)) and S_IST=1 and S_TIP=1
 	                                                                                  group by IDCASE,usl_ok) as qqq join sank on sank.IDCASE=qqq.IDCASE join Sanctions on sank.S_OSN=Sanctions.Kod
-                                                                                  where S_SUM=ms and type=1 and ('{3}'>=DSsank and ('{4}'<=DEsank or DEsank is null)) and S_TIP=1  and S_CODE=mincode
+                                                                                  where S_SUM=ms and type=1 and ('{3}'>=DSsank and ('{4}'<=DEsank or DEsank is null)) and S_TIP=1  and S_CODE=(select min(S_CODE) from sank s2 where s2.IDCASE=qqq.IDCASE and s2.S_SUM=ms and s2.S_TIP=1)
 											group by qqq.IDCASE,Sanctions.Code,Sanctions.Id,ID_AKT,DATE_REPORT,MCOD,ms)as s on a.Id=s.ID_AKT
 								where MONTH(DATE_REPORT)={0} and YEAR(DATE_REPORT)={1} and MCOD={2} 
                                 group by ActNumber,ReportNumber,DateStarts,MCOD,MTypeId", month, year, mcod[t], DateStart, DateEnd);

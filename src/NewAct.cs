@@ -158,8 +158,8 @@ namespace ActsExpertise
 
                         #region кол-во
                         // For expid 6 the count joins back to sank and keeps only the row with the
-                        // highest sum and lowest code per case; other types count grouped cases
-                        // directly.
+                        // highest sum per case, ties going to the lowest code; other types count
+                        // grouped cases directly.
                         if (v.expid == 6)
                         {
                             selCmdMek.CommandText = "\r\n                        SELECT count(*)" +
@@ -168,7 +168,7 @@ namespace ActsExpertise
                             "\r\n                                    FROM sank join Sanctions on sank.S_OSN=Sanctions.Kod" +
                             "\r\n                                    where DATE_REPORT >=@dateS and DATE_REPORT<=@dateE and MCOD=@mcod and type=@nca and (@dateExp>=DSsank and (@dateExp<=DEsank or DEsank is null)) and ID_AKT is null and S_IST=@s_ist and USL_OK=@usl_ok and S_TIP=@s_tip and PARAM_GROUP=@paramgroup" +
                             "\r\n                                    group by IDCASE) as qqq join sank on sank.IDCASE=qqq.IDCASE join Sanctions on sank.S_OSN=Sanctions.Kod" +
-                            "\r\n                            where S_SUM=ms and type=@nca and (@dateExp>=DSsank and (@dateExp<=DEsank or DEsank is null)) and S_TIP=@s_tip  and S_CODE=mincode";
+                            "\r\n                            where S_SUM=ms and type=@nca and (@dateExp>=DSsank and (@dateExp<=DEsank or DEsank is null)) and S_TIP=@s_tip  and S_CODE=(select min(S_CODE) from sank s2 where s2.IDCASE=qqq.IDCASE and s2.S_SUM=ms and s2.S_TIP=@s_tip)";
                         }
                         else
                         {
@@ -199,7 +199,7 @@ namespace ActsExpertise
                             "\r\n                                    FROM sank join Sanctions on sank.S_OSN=Sanctions.Kod" +
                             "\r\n                                    where DATE_REPORT >=@dateS and DATE_REPORT<=@dateE and MCOD=@mcod and type=@nca and (@dateExp>=DSsank and (@dateExp<=DEsank or DEsank is null)) and ID_AKT is null and S_IST=@s_ist and USL_OK=@usl_ok and S_TIP=@s_tip and PARAM_GROUP=@paramgroup" +
                             "\r\n                                    group by IDCASE) as qqq join sank on sank.IDCASE=qqq.IDCASE join Sanctions on sank.S_OSN=Sanctions.Kod" +
-                            "\r\n                            where S_SUM=ms and type=@nca and (@dateExp>=DSsank and (@dateExp<=DEsank or DEsank is null)) and S_TIP=@s_tip  and S_CODE=mincode" +
+                            "\r\n                            where S_SUM=ms and type=@nca and (@dateExp>=DSsank and (@dateExp<=DEsank or DEsank is null)) and S_TIP=@s_tip  and S_CODE=(select min(S_CODE) from sank s2 where s2.IDCASE=qqq.IDCASE and s2.S_SUM=ms and s2.S_TIP=@s_tip)" +
                             "\r\n                            group by qqq.IDCASE,Sanctions.Code,Sanctions.Id,YEAR(DATE_REPORT)" +
                             "\r\n                            order by YEAR(DATE_REPORT)";
                         }
@@ -541,7 +541,7 @@ namespace ActsExpertise
                             "\r\n                                    FROM sank join Sanctions on sank.S_OSN=Sanctions.Kod" +
                             "\r\n                                    where YEAR(DATE_REPORT)=@year and MONTH(DATE_REPORT)=@month and MCOD=@mcod and ID_REPORT=@idr and type=@nca and (@dateExp>=DSsank and (@dateExp<=DEsank or DEsank is null)) and ID_AKT is null and S_IST=@s_ist and USL_OK=@usl_ok and S_TIP=@s_tip" +
                             "\r\n                                    group by IDCASE) as qqq join sank on sank.IDCASE=qqq.IDCASE join Sanctions on sank.S_OSN=Sanctions.Kod" +
-                            "\r\n                            where S_SUM=ms and type=@nca and (@dateExp>=DSsank and (@dateExp<=DEsank or DEsank is null)) and S_TIP=@s_tip  and S_CODE=mincode" +
+                            "\r\n                            where S_SUM=ms and type=@nca and (@dateExp>=DSsank and (@dateExp<=DEsank or DEsank is null)) and S_TIP=@s_tip  and S_CODE=(select min(S_CODE) from sank s2 where s2.IDCASE=qqq.IDCASE and s2.S_SUM=ms and s2.S_TIP=@s_tip)" +
                             "\r\n                            group by qqq.IDCASE,Sanctions.Code,Sanctions.Id";
                             AddParameter(selDel, "@month", w.comboBox3.SelectedIndex + 1);
                             AddParameter(selDel, "@year", w.cmbYear.Text);
@@ -1031,7 +1031,10 @@ namespace ActsExpertise
                             }
                             catch (Exception e_other)
                             {
+                                // Without the invoice totals no zero act is made; the dialog stays
+                                // open.
                                 MessageBox.Show(e_other.Message);
+                                return;
                             }
                         }
                         #endregion

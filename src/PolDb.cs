@@ -410,8 +410,9 @@ namespace ActsExpertise
                                     FROM sank join Sanctions on sank.S_OSN=Sanctions.Kod
                                     where DATE_REPORT >=@date_1 and DATE_REPORT<=@date_2 and MCOD=@mcod and type=@type and (@date_exp>=DSsank and (@date_exp<=DEsank or DEsank is null)) and ID_AKT=@id_akt and S_IST=@s_ist and USL_OK=@usl_ok and IDCASE=@idcase
                                     group by IDCASE) as qqq join sank on sank.IDCASE=qqq.IDCASE join Sanctions on sank.S_OSN=Sanctions.Kod
-                            where S_SUM=ms and type=@type and (@date_exp>=DSsank and (@date_exp<=DEsank or DEsank is null)) and S_CODE=mincode
-                            group by qqq.IDCASE,Sanctions.Code,Sanctions.Id";
+                            where S_SUM=ms and type=@type and (@date_exp>=DSsank and (@date_exp<=DEsank or DEsank is null))
+                            group by qqq.IDCASE,Sanctions.Code,Sanctions.Id
+                            order by min(S_CODE)";
                                         AddParameter(sanctioner, "@date_1", sT);
                                         AddParameter(sanctioner, "@date_2", dLE);
                                         AddParameter(sanctioner, "@mcod", act.MedOrgCode);
@@ -512,8 +513,9 @@ namespace ActsExpertise
                                     FROM sank join Sanctions on sank.S_OSN=Sanctions.Kod
                                     where DATE_REPORT >=@date_1 and DATE_REPORT<=@date_2 and MCOD=@mcod and type=@type and (@date_exp>=DSsank and (@date_exp<=DEsank or DEsank is null)) and ID_AKT=@id_akt and S_IST=@s_ist and USL_OK=@usl_ok and IDCASE=@idcase
                                     group by IDCASE) as qqq join sank on sank.IDCASE=qqq.IDCASE join Sanctions on sank.S_OSN=Sanctions.Kod
-                            where S_SUM=ms and type=@type and (@date_exp>=DSsank and (@date_exp<=DEsank or DEsank is null)) and S_CODE=mincode
-                            group by qqq.IDCASE,Sanctions.Code,Sanctions.Id";
+                            where S_SUM=ms and type=@type and (@date_exp>=DSsank and (@date_exp<=DEsank or DEsank is null))
+                            group by qqq.IDCASE,Sanctions.Code,Sanctions.Id
+                            order by min(S_CODE)";
                                         AddParameter(sanctioner, "@date_1", sT);
                                         AddParameter(sanctioner, "@date_2", dLE);
                                         AddParameter(sanctioner, "@mcod", act.MedOrgCode);

@@ -367,8 +367,9 @@ namespace ActsExpertise
                                     FROM sank join Sanctions on sank.S_OSN=Sanctions.Kod
                                     where DATE_REPORT >=@date1 and DATE_REPORT<=@date2 and MCOD=@mcod and type=@type and (@dateEndExp>=DSsank and (@dateEndExp<=DEsank or DEsank is null)) and ID_AKT=@idAkt and S_IST=@sIst and USL_OK=@uslOk and IDCASE=@idCase
                                     group by IDCASE) as qqq join sank on sank.IDCASE=qqq.IDCASE join Sanctions on sank.S_OSN=Sanctions.Kod
-                            where S_SUM=ms and type=@type and (@dateEndExp>=DSsank and (@dateEndExp<=DEsank or DEsank is null)) and S_CODE=mincode
-                            group by qqq.IDCASE,Sanctions.Code,Sanctions.Id";
+                            where S_SUM=ms and type=@type and (@dateEndExp>=DSsank and (@dateEndExp<=DEsank or DEsank is null))
+                            group by qqq.IDCASE,Sanctions.Code,Sanctions.Id
+                            order by min(S_CODE)";
                                         AddParameter(sslqq, "@date1", sluchstart);
                                         AddParameter(sslqq, "@date2", sluchend);
                                         AddParameter(sslqq, "@mcod", act.MedOrgCode);
@@ -466,8 +467,9 @@ namespace ActsExpertise
                                     FROM sank join Sanctions on sank.S_OSN=Sanctions.Kod
                                     where DATE_REPORT >=@date1 and DATE_REPORT<=@date2 and MCOD=@mcod and type=@type and (@dateEndExp>=DSsank and (@dateEndExp<=DEsank or DEsank is null)) and ID_AKT=@idAkt and S_IST=@sIst and USL_OK=@uslOk and IDCASE=@idCase
                                     group by IDCASE) as qqq join sank on sank.IDCASE=qqq.IDCASE join Sanctions on sank.S_OSN=Sanctions.Kod
-                            where S_SUM=ms and type=@type and (@dateEndExp>=DSsank and (@dateEndExp<=DEsank or DEsank is null)) and S_CODE=mincode
-                            group by qqq.IDCASE,Sanctions.Code,Sanctions.Id";
+                            where S_SUM=ms and type=@type and (@dateEndExp>=DSsank and (@dateEndExp<=DEsank or DEsank is null))
+                            group by qqq.IDCASE,Sanctions.Code,Sanctions.Id
+                            order by min(S_CODE)";
                                         AddParameter(sslqq, "@date1", sluchstart);
                                         AddParameter(sslqq, "@date2", sluchend);
                                         AddParameter(sslqq, "@mcod", act.MedOrgCode);

@@ -69,11 +69,13 @@ namespace ActsExpertise
             using (DbWorker mdb = new DbWorker(sank.Current))
             {
                 DbCommand Dc = mdb.CreateCommand();
+                AddParameter(Dc, "@DS", DS);
+                AddParameter(Dc, "@DE", DE);
                 // The count is read first only to size the arrays. The second query must keep
                 // exactly the same where clause, or the row index will not match the array length.
                 Dc.CommandText = string.Format(@"select count(*)
                                                 from sank 
-                                                    where date_report between convert(date,('{1}')) and convert(date,('{2}')) {0}", zp, DS, DE);
+                                                    where date_report between @DS and @DE {0}", zp, DS, DE);
                 num = Convert.ToInt32(Dc.ExecuteScalar());
                 int[] Code = new int[num];
                 int[] Usl_ok = new int[num];
@@ -91,7 +93,7 @@ namespace ActsExpertise
                 int i = 0;
                 Dc.CommandText = string.Format(@"select S_CODE,USL_OK,ID_REPORT,DATE_REPORT,IDCASE,S_SUM,S_TIP,S_OSN,S_COM,ID_AKT,S_PENALTY,S_IST,MCOD
                                                 from sank 
-                                                    where date_report between convert(date,('{1}')) and convert(date,('{2}')) {0}", zp, DS, DE);
+                                                    where date_report between @DS and @DE {0}", zp, DS, DE);
                 DbDataReader DR = Dc.ExecuteReader();
                 while (DR.Read())
                 {
@@ -161,13 +163,15 @@ namespace ActsExpertise
             using (DbWorker mdb = new DbWorker(sank.Current))
             {
                 DbCommand Dc = mdb.CreateCommand();
+                AddParameter(Dc, "@DS", DS);
+                AddParameter(Dc, "@DE", DE);
                 // Both queries group by act, so the count here must give the same number of rows
                 // as the detail query below.
                 Dc.CommandText = string.Format(@"select count(*)
                                                 from 
                                                     (select MCOD,a.ReportNumber,ID_AKT,a.DateStarts,mt.Text,mo.ShortName,sum(S_SUM) s_sum
                                                     from sank s join Acts a on a.Id=s.ID_AKT join MTypes mt on mt.Id=s.USL_OK join MedOrgs mo on mo.Code=s.MCOD
-                                                    where date_report between convert(date,('{1}')) and convert(date,('{2}')) {0} and S_TIP=1
+                                                    where date_report between @DS and @DE {0} and S_TIP=1
                                                     group by MCOD,a.ReportNumber,ID_AKT,a.DateStarts,mt.Text,mo.ShortName) as qqq", zp, DS, DE);
                 num = Convert.ToInt32(Dc.ExecuteScalar());
                 int[] mcod = new int[num];
@@ -187,7 +191,7 @@ namespace ActsExpertise
                                                 from(
                                                     select MCOD,a.ReportNumber,a.ActNumber,a.DateStarts,mt.Text,mo.ShortName,COUNT(*)c,sum(S_SUM) s_sum
                                                     from sank s join Acts a on a.Id=s.ID_AKT join MTypes mt on mt.Id=s.USL_OK join MedOrgs mo on mo.Code=s.MCOD
-                                                    where date_report between convert(date,('{1}')) and convert(date,('{2}')) {0} and S_TIP=1
+                                                    where date_report between @DS and @DE {0} and S_TIP=1
                                                     group by MCOD,a.ReportNumber,a.ActNumber,a.DateStarts,mt.Text,mo.ShortName,IDCASE) as a
                                                 group by MCOD,a.ReportNumber,a.ActNumber,a.DateStarts,Text,ShortName
                                                 order by right('00000'+a.ActNumber,6)", zp, DS, DE);
@@ -252,21 +256,23 @@ namespace ActsExpertise
                                                         from MedOrgs mo left join (
                                                         select MCOD,ID_AKT,a.DateStarts,mt.Text,sum(S_SUM) s_sum
                                                         from  sank s join Acts a on a.Id=s.ID_AKT join MTypes mt on mt.Id=s.USL_OK
-                                                        where date_report between convert(date,('{1}')) and convert(date,('{2}')) {0} and S_TIP=1
+                                                        where date_report between @DS and @DE {0} and S_TIP=1
                                                         group by MCOD,ID_AKT,a.DateStarts,mt.Text) as qqq on mo.Code=qqq.MCOD
-                                                        group by mo.Code,ID_AKT,DateStarts,Text,mo.ShortName) as www", zp, DS, DE);
+                                                        group by mo.Code,mo.ShortName) as www", zp, DS, DE);
                     num = Convert.ToInt32(Dc.ExecuteScalar());
                     Sum = new decimal[num];
 
-                    // MedOrgs is left-joined, so organisations with no sanctions still get a row.
-                    // That keeps every column aligned by row when the rows are ordered by mo.Code.
+                    // MedOrgs is left-joined and grouped by organisation alone, so every
+                    // organisation gets exactly one row, with or without sanctions and however
+                    // many acts it has. That keeps every column aligned by row when the rows are
+                    // ordered by mo.Code.
                     Dc.CommandText = string.Format(@"select mo.ShortName,mo.Code,sum(S_SUM) s_sum
                                                 from MedOrgs mo left join (
                                                 select MCOD,ID_AKT,a.DateStarts,mt.Text,sum(S_SUM) s_sum
                                                 from  sank s join Acts a on a.Id=s.ID_AKT join MTypes mt on mt.Id=s.USL_OK
-                                                where date_report between convert(date,('{1}')) and convert(date,('{2}')) {0} and S_TIP=1 and usl_ok={3}
+                                                where date_report between @DS and @DE {0} and S_TIP=1 and usl_ok={3}
                                                 group by MCOD,ID_AKT,a.DateStarts,mt.Text) as qqq on mo.Code=qqq.MCOD
-                                                group by mo.Code,ID_AKT,DateStarts,Text,mo.ShortName
+                                                group by mo.Code,mo.ShortName
                                                 order by mo.Code", zp, DS, DE, usl[j]);
                     DR = Dc.ExecuteReader();
                     i = 0;
@@ -310,20 +316,22 @@ namespace ActsExpertise
             using (DbWorker mdb = new DbWorker(sank.Current))
             {
                 DbCommand Dc = mdb.CreateCommand();
-                // For each case, the inner query picks the largest sanction sum and the lowest
-                // S_CODE. The outer join keeps only the row with both, so each case is counted
-                // once under a single refusal code.
+                AddParameter(Dc, "@DS", DS);
+                AddParameter(Dc, "@DE", DE);
+                // For each case, the inner query picks the largest sanction sum. The outer join
+                // keeps the row with that sum, ties going to the lowest S_CODE, so each case is
+                // counted once under a single refusal code.
                 Dc.CommandText = string.Format(@"select count(*) from (SELECT Code,Kod,Description,COUNT(*) c,sum(ms) ee,MTypes.Text
                                                 from(
                                                 SELECT qqq.IDCASE,Sanctions.Code,Sanctions.Id,Kod,Description,ms,qqq.USL_OK
                                                 from(
                                                 SELECT IDCASE,max(s_sum)ms,min(S_CODE)mincode,USL_OK
                                                 FROM sank join Sanctions on sank.S_OSN=Sanctions.Kod
-                                                where date_report between convert(date,('{1}')) and convert(date,('{2}'))
+                                                where date_report between @DS and @DE
                                                 and DSsank<=sank.date_report and (DEsank>=sank.DATE_REPORT or DEsank is null)
                                                 and ID_AKT>0 and S_IST={4} and S_TIP=1 {0}
                                                 group by IDCASE,USL_OK) as qqq join sank on sank.IDCASE=qqq.IDCASE join Sanctions on sank.S_OSN=Sanctions.Kod
-                                                where S_SUM=ms  and DSsank<=sank.date_report and (DEsank>=sank.DATE_REPORT or DEsank is null) and S_TIP=1 and S_CODE=mincode
+                                                where S_SUM=ms  and DSsank<=sank.date_report and (DEsank>=sank.DATE_REPORT or DEsank is null) and S_TIP=1 and S_CODE=(select min(S_CODE) from sank s2 where s2.IDCASE=qqq.IDCASE and s2.S_SUM=ms and s2.S_TIP=1)
                                                 group by qqq.IDCASE,Sanctions.Code,Sanctions.Id,Kod,Description,ms,qqq.USL_OK
                                                 ) as qqq join MTypes on MTypes.Id=qqq.USL_OK
                                                 group by Code,Kod,Description,MTypes.Text) as ttt", zp, DS, DE, DS1, isact);
@@ -343,11 +351,11 @@ namespace ActsExpertise
                                                 from(
                                                 SELECT IDCASE,max(s_sum)ms,min(S_CODE)mincode,USL_OK
                                                 FROM sank join Sanctions on sank.S_OSN=Sanctions.Kod
-                                                where date_report between convert(date,('{1}')) and convert(date,('{2}'))
+                                                where date_report between @DS and @DE
                                                 and DSsank<=sank.date_report and (DEsank>=sank.DATE_REPORT or DEsank is null)
                                                 and ID_AKT>0 and S_IST={4} and S_TIP=1 {0}
                                                 group by IDCASE,USL_OK) as qqq join sank on sank.IDCASE=qqq.IDCASE join Sanctions on sank.S_OSN=Sanctions.Kod
-                                                where S_SUM=ms and DSsank<=sank.date_report and (DEsank>=sank.DATE_REPORT or DEsank is null) and S_TIP=1 and S_CODE=mincode
+                                                where S_SUM=ms and DSsank<=sank.date_report and (DEsank>=sank.DATE_REPORT or DEsank is null) and S_TIP=1 and S_CODE=(select min(S_CODE) from sank s2 where s2.IDCASE=qqq.IDCASE and s2.S_SUM=ms and s2.S_TIP=1)
                                                 group by qqq.IDCASE,Sanctions.Code,Sanctions.Id,Kod,Description,ms,qqq.USL_OK
                                                 ) as qqq join MTypes on MTypes.Id=qqq.USL_OK
                                                 group by Code,Kod,Description,MTypes.Text
