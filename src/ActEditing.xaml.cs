@@ -421,11 +421,10 @@ namespace ActsExpertise
                                                         comsql.Parameters.Add("@idcase", System.Data.SqlDbType.Int).Value = currentAct.Expertises.ElementAt(i).Event.Id;
                                                         comsql.Parameters.Add("@s_tip", System.Data.SqlDbType.Int).Value = ExGroup;
                                                         comsql.Parameters.Add("@s_ist", System.Data.SqlDbType.Int).Value = OwnerGroup;
-                                                        // The sum and penalty are sent as Int parameters, so
-                                                        // fractional amounts are converted by the provider
-                                                        // when the command runs.
-                                                        comsql.Parameters.Add("@s_sum", System.Data.SqlDbType.Int).Value = FullsluchSum;
-                                                        comsql.Parameters.Add("@s_penalty", System.Data.SqlDbType.Int).Value = currentAct.Expertises.ElementAt(i).fine;
+                                                        // The sum and penalty are money amounts and keep
+                                                        // their kopecks.
+                                                        comsql.Parameters.Add("@s_sum", System.Data.SqlDbType.Money).Value = FullsluchSum;
+                                                        comsql.Parameters.Add("@s_penalty", System.Data.SqlDbType.Money).Value = currentAct.Expertises.ElementAt(i).fine;
 
                                                         comsql.ExecuteNonQuery();
                                                     }
@@ -437,8 +436,8 @@ namespace ActsExpertise
                                                         comFB.Parameters.Add("@idcase", FbDbType.Integer).Value = currentAct.Expertises.ElementAt(i).Event.Id;
                                                         comFB.Parameters.Add("@s_tip", FbDbType.Integer).Value = ExGroup;
                                                         comFB.Parameters.Add("@s_ist", FbDbType.Integer).Value = OwnerGroup;
-                                                        comFB.Parameters.Add("@s_sum", FbDbType.Integer).Value = FullsluchSum;
-                                                        comFB.Parameters.Add("@s_penalty", FbDbType.Integer).Value = currentAct.Expertises.ElementAt(i).fine;
+                                                        comFB.Parameters.Add("@s_sum", FbDbType.Decimal).Value = FullsluchSum;
+                                                        comFB.Parameters.Add("@s_penalty", FbDbType.Decimal).Value = currentAct.Expertises.ElementAt(i).fine;
 
                                                         comFB.ExecuteNonQuery();
                                                     }
@@ -541,8 +540,8 @@ namespace ActsExpertise
                                                         comsql.Parameters.Add("@idcase", System.Data.SqlDbType.Int).Value = currentAct.Expertises.ElementAt(i).Event.Id;
                                                         comsql.Parameters.Add("@s_tip", System.Data.SqlDbType.Int).Value = ExGroup;
                                                         comsql.Parameters.Add("@s_ist", System.Data.SqlDbType.Int).Value = OwnerGroup;
-                                                        comsql.Parameters.Add("@s_sum", System.Data.SqlDbType.Int).Value = FullsluchSum;
-                                                        comsql.Parameters.Add("@s_penalty", System.Data.SqlDbType.Int).Value = currentAct.Expertises.ElementAt(i).fine;
+                                                        comsql.Parameters.Add("@s_sum", System.Data.SqlDbType.Money).Value = FullsluchSum;
+                                                        comsql.Parameters.Add("@s_penalty", System.Data.SqlDbType.Money).Value = currentAct.Expertises.ElementAt(i).fine;
 
                                                         comsql.ExecuteNonQuery();
                                                     }
@@ -554,8 +553,8 @@ namespace ActsExpertise
                                                         comFB.Parameters.Add("@idcase", FbDbType.Integer).Value = currentAct.Expertises.ElementAt(i).Event.Id;
                                                         comFB.Parameters.Add("@s_tip", FbDbType.Integer).Value = ExGroup;
                                                         comFB.Parameters.Add("@s_ist", FbDbType.Integer).Value = OwnerGroup;
-                                                        comFB.Parameters.Add("@s_sum", FbDbType.Integer).Value = FullsluchSum;
-                                                        comFB.Parameters.Add("@s_penalty", FbDbType.Integer).Value = currentAct.Expertises.ElementAt(i).fine;
+                                                        comFB.Parameters.Add("@s_sum", FbDbType.Decimal).Value = FullsluchSum;
+                                                        comFB.Parameters.Add("@s_penalty", FbDbType.Decimal).Value = currentAct.Expertises.ElementAt(i).fine;
 
                                                         comFB.ExecuteNonQuery();
                                                     }

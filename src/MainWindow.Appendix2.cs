@@ -289,7 +289,11 @@ namespace ActsExpertise
                                 case 302: zz = 7; break;
                                 case 303: zz = 7; break;
                                 case 304: zz = 7; break;
+                                case 305: zz = 7; break;
+                                case 306: zz = 7; break;
                                 case 307: zz = 7; break;
+                                case 308: zz = 7; break;
+                                case 309: zz = 7; break;
                             }
                             // The table is only filled when the type has at least one sanctioned
                             // case, so tables for types without cases keep their template content.
@@ -426,11 +430,13 @@ namespace ActsExpertise
                                         cmd1_e.Parameters["@usl_ok"].Direction = ParameterDirection.Output;
                                         cmd1_e.Parameters["@usl_ok"].Size = 50;
                                         cmd1_e.ExecuteNonQuery();
-                                        sumS = Convert.ToDecimal(cmd1_e.Parameters["@sumv"].Value);
+                                        // A NULL sum becomes 0 and a NULL date DateTime.MinValue,
+                                        // as in the Firebird branch below.
+                                        sumS = cmd1_e.Parameters["@sumv"].Value is DBNull ? decimal.Zero : Convert.ToDecimal(cmd1_e.Parameters["@sumv"].Value);
                                         polis = Convert.ToString(cmd1_e.Parameters["@polis"].Value);
                                         fam = Convert.ToString(cmd1_e.Parameters["@nHistory"].Value);
-                                        caseDateS = Convert.ToDateTime(cmd1_e.Parameters["@date_1"].Value);
-                                        caseDateF = Convert.ToDateTime(cmd1_e.Parameters["@date_2"].Value);
+                                        caseDateS = cmd1_e.Parameters["@date_1"].Value is DBNull ? Convert.ToDateTime(null) : Convert.ToDateTime(cmd1_e.Parameters["@date_1"].Value);
+                                        caseDateF = cmd1_e.Parameters["@date_2"].Value is DBNull ? Convert.ToDateTime(null) : Convert.ToDateTime(cmd1_e.Parameters["@date_2"].Value);
                                         var dS = Convert.ToString(cmd1_e.Parameters["@ds"].Value);
                                         var uslok = Convert.ToString(cmd1_e.Parameters["@usl_ok"].Value);
                                         // Entries are numbered on through the table with a

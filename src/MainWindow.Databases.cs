@@ -37,14 +37,6 @@ namespace ActsExpertise
                                     // The events are loaded first: the ambulance branch below
                                     // reads each case's Event.Id.
                                     Act.LoadEvents(new[] { act });
-                                    // Each act row is deleted before its sanctions are handled.
-                                    // There is no shared transaction, so if a later step throws,
-                                    // acts already processed stay deleted and the catch below only
-                                    // reports the interruption.
-                                    dbworker.Connection.Execute(script, act);
-                                    curList.Remove(act);
-                                    srcList.Remove(act);
-
                                     // Owner 45 marks a paid call (type 2). Every other owner gets
                                     // the ordinary type 1.
                                     int walletType = 0;
@@ -199,6 +191,14 @@ namespace ActsExpertise
                                             }
                                         }
                                     }
+                                    // The act row is deleted only after its sanctions have been
+                                    // handled, so if one of those steps throws, the act stays in
+                                    // the database and the grid and can be deleted again. There
+                                    // is no shared transaction: acts already processed stay
+                                    // deleted and the catch below only reports the interruption.
+                                    dbworker.Connection.Execute(script, act);
+                                    curList.Remove(act);
+                                    srcList.Remove(act);
                                 }
                             }
                         }

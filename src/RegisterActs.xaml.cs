@@ -99,10 +99,11 @@ namespace ActsExpertise
             mtype = Convert.ToInt32(comboBox4.SelectedValue);
             exptype = comboBox5.SelectedIndex == -1 ? -1 : Convert.ToInt32(comboBox5.SelectedValue);
             expert = Convert.ToInt32(comboBox6.SelectedValue);
-            onko = (ONKO.IsChecked == true) ? true : false;
-            oks_onmk = (comboBox7.SelectedIndex == -1) ? "" : ((ItemOKS_ONMK)comboBox7.SelectedItem).DiagSelect;
-            diag1 = tbDiag.Text;
-            diag2 = tbDiag_Copy.Text;
+            // Only the chosen diagnosis group's values count; the other groups' stay unread.
+            onko = (C_rb.IsChecked == true && ONKO.IsChecked == true) ? true : false;
+            oks_onmk = (I_rb.IsChecked != true || comboBox7.SelectedIndex == -1) ? "" : ((ItemOKS_ONMK)comboBox7.SelectedItem).DiagSelect;
+            diag1 = DR_rb.IsChecked == true ? tbDiag.Text : "";
+            diag2 = DR_rb.IsChecked == true ? tbDiag_Copy.Text : "";
             // Sets DialogResult before the ages are parsed, so if the age text is not a number the
             // exception comes after the result has already been set.
             DialogResult = true;
@@ -260,7 +261,7 @@ namespace ActsExpertise
 
         /// <summary>
         /// Each radio handler enables only its own group's controls; values left in the other
-        /// groups stay in place and are still read on OK.
+        /// groups stay in place but are not read on OK.
         /// </summary>
         private void I_Checked(object sender, RoutedEventArgs e)
         {

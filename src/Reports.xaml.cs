@@ -109,9 +109,10 @@ namespace ActsExpertise
                 int j = rng.Columns.Count / f + (int)Math.Log(rng.Columns.Count / f);
                 // Each value takes one cell, and a fixed number of template columns separates
                 // neighbouring values. With 11 fields the stride is 8, so offsets are 1, 9, 17, …,
-                // 81. Any other field count gives 13, so 4 fields land at 1, 14, 27 and 40. Check
+                // 81; with 9 fields (report 3.8) it is 10, so the last of them also lands at 81.
+                // Any other field count gives 13, so 4 fields land at 1, 14, 27 and 40. Check
                 // this test if a query gains or loses a column.
-                j = f == 11 ? 8 : 13;
+                j = f == 11 ? 8 : f == 9 ? 10 : 13;
                 i++;
                 for (int z = 0; z < f; z++)
                 {
@@ -229,7 +230,8 @@ namespace ActsExpertise
                 stac.Parameters.Add("@sl_count", FbDbType.Integer);
                 // Three inpatient calls, one per code in u, are summed into pll. Each call runs in
                 // its own transaction, which is committed only after its reader is read. If a call
-                // fails, its message is shown and its count is simply missing from the total.
+                // fails, its transaction is rolled back, its message is shown and its count is
+                // simply missing from the total.
                 for (int ii = 0; ii <= 2; ii++)
                 {
                     int[] u = new int[3] { 1, 11, 12 };
@@ -251,6 +253,7 @@ namespace ActsExpertise
                     }
                     catch (Exception ex)
                     {
+                        rr.Rollback();
                         MessageBox.Show(ex.Message);
                     }
                 }
@@ -276,6 +279,7 @@ namespace ActsExpertise
                     }
                     catch (Exception ex)
                     {
+                        rr.Rollback();
                         MessageBox.Show(ex.Message);
                     }
                 }
@@ -502,8 +506,8 @@ namespace ActsExpertise
             Excel.Workbook wb = exapp.Workbooks.Add(AppDomain.CurrentDomain.BaseDirectory + @"Templates\3.8.xls");
             Excel.Worksheet sheet = (Excel.Worksheet)wb.Worksheets.get__Default(1);
             SetPeriod();
-            // This query returns 9 columns, so FillReport places them 13 columns apart rather than
-            // 8.
+            // This query returns 9 columns, so FillReport places them 10 columns apart, within
+            // the same AK:DM range as the 11-column tables.
             repc.CommandText = "select c1,c2,c3,c1+c2+c3,c5,c6,c7,c5+c6+c7,c1+c2+c3+c5+c6+c7 from GetTable38(@date_1,@date_2) order by id";
 
             repc.Connection.Open();
@@ -570,6 +574,7 @@ namespace ActsExpertise
                     }
                     catch (Exception ex)
                     {
+                        rr.Rollback();
                         MessageBox.Show(ex.Message);
                     }
                 }
@@ -594,6 +599,7 @@ namespace ActsExpertise
                     }
                     catch (Exception ex)
                     {
+                        rr.Rollback();
                         MessageBox.Show(ex.Message);
                     }
                 }
@@ -765,6 +771,7 @@ namespace ActsExpertise
                     }
                     catch (Exception ex)
                     {
+                        rr.Rollback();
                         MessageBox.Show(ex.Message);
                     }
                 }
@@ -793,6 +800,7 @@ namespace ActsExpertise
                     }
                     catch (Exception ex)
                     {
+                        rr.Rollback();
                         MessageBox.Show(ex.Message);
                     }
                 }
@@ -821,6 +829,7 @@ namespace ActsExpertise
                     }
                     catch (Exception ex)
                     {
+                        rr.Rollback();
                         MessageBox.Show(ex.Message);
                     }
                 }
